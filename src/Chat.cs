@@ -1,0 +1,47 @@
+using Newtonsoft.Json.Linq;
+using System;
+using System.Net;
+using System.Text;
+using System.Threading.Tasks;
+
+namespace pellevel
+{
+    public class Chat
+    {
+        public int id { get; set; }
+        public int offer_id { get; set; }
+        public string receiver { get; set; }
+        public string sender { get; set; }
+        public string message { get; set; }
+        public string status { get; set; }
+        public int time { get; set; }
+
+
+        /// <summary>
+        /// Sends the login credentials with every message. isOffer tells the server whether subid
+        /// refers to an offer or an order.
+        /// </summary>
+        public async static Task SendChat(string message, int subid, bool isOffer)
+        {
+            string url = "https://pellevel.example/non-wordpress/App/SendMessage.php";
+
+            WebClient webClient = new WebClient();
+
+            webClient.QueryString.Add("loginUser", Credentials.username);
+            webClient.QueryString.Add("loginPass", Credentials.password);
+
+            webClient.QueryString.Add("message", message);
+            webClient.QueryString.Add("isOffer", isOffer ? "1" : "0");
+            webClient.QueryString.Add("subid", subid.ToString());
+
+            // UploadValues runs synchronously before Task.FromResult wraps it, so the calling
+            // thread blocks until the server answers. A failed request throws here.
+            byte[] result = await Task.FromResult(webClient.UploadValues(url, "POST", webClient.QueryString));//get object
+
+            string responsebody = Encoding.UTF8.GetString(result);
+
+            responsebody.ToString();
+
+        }
+    }
+}
