@@ -1,0 +1,51 @@
+using Microsoft.Win32;
+using pellevel;
+using Xunit;
+
+// The client's state is static (Misc, Credentials), so the tests run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace pellevel.Tests
+{
+    public class ClientTests
+    {
+        [Fact]
+        public void FileListKeepsOrderAndRemovingAPathTakesEveryCopy()
+        {
+            Misc.currentFiles = null;
+            Misc.AddFile("/tmp/a.png");
+            Misc.AddFile("/tmp/b.png");
+            Misc.AddFile("/tmp/a.png");
+            Assert.Equal(new[] { "/tmp/a.png", "/tmp/b.png", "/tmp/a.png" }, Misc.currentFiles);
+
+            // FileT's remove button calls this with its own path.
+            Misc.RemoveFromFiles("/tmp/a.png");
+            Assert.Equal(new[] { "/tmp/b.png" }, Misc.currentFiles);
+        }
+
+        [Fact]
+        public void StoredSignInRoundTripsThroughTheRegistry()
+        {
+            Registry.CurrentUser.DeleteSubKeyTree(@"SOFTWARE\PELLEVEL", false);
+            try
+            {
+                Assert.False(Credentials.CheckRegistry());
+                Credentials.username = "seller1";
+                Credentials.password = "Secret#123";
+                Credentials.email = null;
+                Credentials.WriteToRegistry();
+                Credentials.username = Credentials.password = Credentials.email = null;
+
+                Assert.True(Credentials.CheckRegistry());
+                Credentials.ReadFromRegistry();
+                Assert.Equal("seller1", Credentials.username);
+                Assert.Equal("Secret#123", Credentials.password);
+                Assert.Equal("", Credentials.email);
+            }
+            finally
+            {
+                Registry.CurrentUser.DeleteSubKeyTree(@"SOFTWARE\PELLEVEL", false);
+            }
+        }
+    }
+}
