@@ -23,7 +23,7 @@ namespace pellevel
         /// </summary>
         public async static Task SendChat(string message, int subid, bool isOffer)
         {
-            string url = "https://pellevel.example/non-wordpress/App/SendMessage.php";
+            string url = Misc.host + "/non-wordpress/App/SendMessage.php";
 
             WebClient webClient = new WebClient();
 

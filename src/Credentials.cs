@@ -31,7 +31,7 @@ namespace pellevel
         public static int Login()
         {
             var client = new WebClient();
-            var dataa = "https://store.example/non-wordpress/App/credentials/Login.php";
+            var dataa = Misc.host + "/non-wordpress/App/credentials/Login.php";
             client.QueryString.Add("loginUser", username);
             client.QueryString.Add("loginPass", password);
             client.QueryString.Add("ssid", DeviceID());
@@ -94,7 +94,7 @@ namespace pellevel
         public static int Register()
         {
             var client = new WebClient();
-            var dataa = "https://store.example/non-wordpress/App/credentials/Register2.php";
+            var dataa = Misc.host + "/non-wordpress/App/credentials/Register2.php";
             client.QueryString.Add("loginUser", username);
             client.QueryString.Add("loginPass", password);
             client.QueryString.Add("loginEmail", email);

@@ -345,7 +345,7 @@ namespace pellevel
                 }
                 try
                 {
-                    string url = "https://pellevel.example/non-wordpress/App/credentials/ActiveSMS.php";
+                    string url = Misc.host + "/non-wordpress/App/credentials/ActiveSMS.php";
 
                     WebClient client = new WebClient();
                     client.QueryString.Add("PhoneNo", Credentials.phone);
@@ -444,7 +444,7 @@ namespace pellevel
             {
                 try
                 {
-                    string url = "https://pellevel.example/non-wordpress/App/credentials/VerifySMS.php";
+                    string url = Misc.host + "/non-wordpress/App/credentials/VerifySMS.php";
 
                     WebClient client = new WebClient();
                     client.QueryString.Add("code", tbCode.Text);
@@ -521,7 +521,7 @@ namespace pellevel
                 }
                 try
                 {
-                    string url = "https://pellevel.example/non-wordpress/App/credentials/ActiveSMS.php";
+                    string url = Misc.host + "/non-wordpress/App/credentials/ActiveSMS.php";
 
                     WebClient client = new WebClient();
                     client.QueryString.Add("PhoneNo", Credentials.phone);
@@ -582,7 +582,7 @@ namespace pellevel
             {
                 try
                 {
-                    string url = "https://pellevel.example/non-wordpress/App/credentials/VerifySMS2.php";
+                    string url = Misc.host + "/non-wordpress/App/credentials/VerifySMS2.php";
 
                     WebClient client = new WebClient();
                     // The name and password come from the earlier sign-in attempt, because
@@ -663,7 +663,7 @@ namespace pellevel
 
             try
             {
-                string url = "https://pellevel.example/non-wordpress/App/credentials/ActiveSMS.php";
+                string url = Misc.host + "/non-wordpress/App/credentials/ActiveSMS.php";
 
                 WebClient client = new WebClient();
                 client.QueryString.Add("PhoneNo", aPhone);
@@ -747,7 +747,7 @@ namespace pellevel
                 {
                     // New-device verification. It sends the same fields as VerifySMS2, with the
                     // phone number and ssid set by NewSystem.
-                    string url = "https://pellevel.example/non-wordpress/App/credentials/VerifySMS3.php";
+                    string url = Misc.host + "/non-wordpress/App/credentials/VerifySMS3.php";
 
                     WebClient client = new WebClient();
                     client.QueryString.Add("loginUser", Credentials.username);

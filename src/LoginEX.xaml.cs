@@ -341,7 +341,7 @@ namespace pellevel
             {
                 try
                 {
-                    string verifyUrl = "https://shop.example/non-wordpress/App/credentials/VerifyEmail.php";
+                    string verifyUrl = Misc.host + "/non-wordpress/App/credentials/VerifyEmail.php";
                     WebClient client = new WebClient();
                     client.QueryString.Add("loginUser", Credentials.username);
                     client.QueryString.Add("loginPass", Credentials.password);

@@ -313,7 +313,7 @@ namespace pellevel
 
         private async Task<String> GetWallet()
         {
-            String URL = "https://pellevel.example/non-wordpress/App/GetWallet.php";
+            String URL = Misc.host + "/non-wordpress/App/GetWallet.php";
             WebClient webClient = new WebClient();
             webClient.QueryString.Add("loginUser", Credentials.username);
             webClient.QueryString.Add("loginPass", Credentials.password);

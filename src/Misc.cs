@@ -26,6 +26,11 @@ namespace pellevel
     /// </summary>
     public static class Misc
     {
+        /// <summary>
+        /// Scheme and host of the shop server, from the "host" setting in App.config. Every request
+        /// URL begins with it.
+        /// </summary>
+        public static string host = System.Configuration.ConfigurationManager.AppSettings["host"];
         public static bool timer = true;
         public static bool Notify = true;
         public static User user = new User();
@@ -58,7 +63,7 @@ namespace pellevel
         private static async Task<string> GetStocks()
         {
 
-            string url = "https://pellevel.example/non-wordpress/App/GetStocks.php";
+            string url = Misc.host + "/non-wordpress/App/GetStocks.php";
             WebClient client = new WebClient();
             client.QueryString.Add("loginUser", Credentials.username);
             client.QueryString.Add("loginPass", Credentials.password);
@@ -72,7 +77,7 @@ namespace pellevel
         private static async Task<string> GetStocksWOrders()
         {
 
-            string url = "https://pellevel.example/non-wordpress/App/GetStocks.php";
+            string url = Misc.host + "/non-wordpress/App/GetStocks.php";
             WebClient client = new WebClient();
             client.QueryString.Add("token", Credentials._token);
             byte[] result = await Task.FromResult(client.UploadValues(url, "POST", client.QueryString));
@@ -83,7 +88,7 @@ namespace pellevel
         public static async Task GetActiveSubOffer()
         {
 
-            string url = "https://pellevel.example/non-wordpress/App/GetSubOffers.php";
+            string url = Misc.host + "/non-wordpress/App/GetSubOffers.php";
             WebClient client = new WebClient();
             client.QueryString.Add("token", Credentials._token);
             byte[] result = await Task.FromResult(client.UploadValues(url, "POST", client.QueryString));
@@ -112,7 +117,7 @@ namespace pellevel
             // thread stays responsive.
             await Task.Run(() =>
             {
-                string url = "https://pellevel.example/non-wordpress/App/GetQuickSells.php";
+                string url = Misc.host + "/non-wordpress/App/GetQuickSells.php";
                 WebClient client = new WebClient();
                 client.QueryString.Add("token", Credentials._token);
                 byte[] result = client.UploadValues(url, "POST", client.QueryString);
@@ -122,7 +127,7 @@ namespace pellevel
             });
             if (Response== "[]")
             {
-                subOffer = null;
+                _quickSells = null;
             }
             else if (Response.Length > 4)
             {
@@ -135,7 +140,7 @@ namespace pellevel
             string news = "";
             await Task.Run(() =>
             {
-                string url = "https://pellevel.example/non-wordpress/App/GetStocks.php";
+                string url = Misc.host + "/non-wordpress/App/GetStocks.php";
                 WebClient client = new WebClient();
                 client.QueryString.Add("token", Credentials._token);
                 byte[] result =  client.UploadValues(url, "POST", client.QueryString);
@@ -152,7 +157,7 @@ namespace pellevel
         private static async Task<string> GetOrders(string region, string realm, string faction)
         {
 
-            string url = "https://pellevel.example/non-wordpress/App/GetOrders.php";
+            string url = Misc.host + "/non-wordpress/App/GetOrders.php";
             WebClient client = new WebClient();
             client.QueryString.Add("loginUser", Credentials.username);
             client.QueryString.Add("loginPass", Credentials.password);
@@ -220,7 +225,7 @@ namespace pellevel
         public static void GetPrices()
         {
 
-            string url = "https://pellevel.example/non-wordpress/App/GetPrices.php";
+            string url = Misc.host + "/non-wordpress/App/GetPrices.php";
             WebClient client = new WebClient();
             client.QueryString.Add("token", Credentials._token);
             byte[] result = client.UploadValues(url, "POST", client.QueryString);

@@ -87,7 +87,7 @@ namespace pellevel
 
             await Task.Run(() =>
             {
-                string url = "https://pellevel.example/non-wordpress/App/SendMessage.php";
+                string url = Misc.host + "/non-wordpress/App/SendMessage.php";
                 WebClient client = new WebClient();
                 client.QueryString.Add("token", Credentials._token);
                 client.QueryString.Add("message", msg);
@@ -145,7 +145,7 @@ namespace pellevel
                     dispatcherTimer.Stop();
                     dispatcherTimer2.Tick -= dispatcherTimer_Tick2;
                     dispatcherTimer2.Stop();
-                    string url = "https://pellevel.example/non-wordpress/App/ChangeQuickSellStatus.php";
+                    string url = Misc.host + "/non-wordpress/App/ChangeQuickSellStatus.php";
                     WebClient client = new WebClient();
                     client.QueryString.Add("token", Credentials._token);
                     client.QueryString.Add("id", qs.id.ToString());
@@ -202,7 +202,7 @@ namespace pellevel
                         System.Collections.Specialized.NameValueCollection Param = new System.Collections.Specialized.NameValueCollection();
                         Param.Add("token", Credentials._token);
                         Param.Add("subid", qs.id.ToString());
-                        string url = "https://pellevel.example/non-wordpress/App/UploadFileQ.php";
+                        string url = Misc.host + "/non-wordpress/App/UploadFileQ.php";
                         WebClient client = new WebClient { QueryString = Param };
                         byte[] result = client.UploadFile(url, item);
                         string response = Encoding.UTF8.GetString(result);
@@ -212,7 +212,7 @@ namespace pellevel
                 }
                 if (Response == "success")
                 {
-                    string url = "https://pellevel.example/non-wordpress/App/ChangeQuickSellStatus.php";
+                    string url = Misc.host + "/non-wordpress/App/ChangeQuickSellStatus.php";
                     WebClient client = new WebClient();
                     client.QueryString.Add("token", Credentials._token);
                     client.QueryString.Add("id", qs.id.ToString());
@@ -342,7 +342,7 @@ namespace pellevel
             {
                 try
                 {
-                    string url = "https://pellevel.example/non-wordpress/App/GetChatQ2.php";
+                    string url = Misc.host + "/non-wordpress/App/GetChatQ2.php";
                     WebClient client = new WebClient();
                     client.QueryString.Add("token", Credentials._token);
                     client.QueryString.Add("order_id", qs.id.ToString());

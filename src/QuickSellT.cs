@@ -251,7 +251,7 @@ namespace pellevel
 
         private string UploadStock(QuickSell s)
         {
-            string host = "https://pellevel.example/non-wordpress/App/CreateQuickSell.php";
+            string host = Misc.host + "/non-wordpress/App/CreateQuickSell.php";
             using (WebClient client = new WebClient())
             {
                 client.QueryString.Add("token", Credentials._token);
@@ -368,7 +368,7 @@ namespace pellevel
         }
         private string UploadStockU(QuickSell s)
         {
-            string host = "https://pellevel.example/non-wordpress/App/UpdateStock.php";
+            string host = Misc.host + "/non-wordpress/App/UpdateStock.php";
             using (WebClient client = new WebClient())
             {
                 client.QueryString.Add("token", Credentials._token);
@@ -470,7 +470,7 @@ namespace pellevel
 
         private string DeleteReq(QuickSell s)
         {
-            string host = "https://pellevel.example/non-wordpress/App/RemoveQuickSell.php";
+            string host = Misc.host + "/non-wordpress/App/RemoveQuickSell.php";
             using (WebClient client = new WebClient())
             {
                 client.QueryString.Add("token", Credentials._token);
@@ -727,7 +727,7 @@ namespace pellevel
                 // inside the lambda and read after the await.
                 await Task.Run(() =>
                 {
-                    string host = "https://pellevel.example/non-wordpress/App/ChangeQuickSellStatus.php";
+                    string host = Misc.host + "/non-wordpress/App/ChangeQuickSellStatus.php";
                     using (WebClient client = new WebClient())
                     {
                         client.QueryString.Add("token", Credentials._token);

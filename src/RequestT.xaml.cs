@@ -218,7 +218,7 @@ namespace pellevel
                     string req = tbxReq.Text;
                     await Task.Run(() =>
                     {
-                        var API_URL = "https://store.example/non-wordpress/App/AddRequest.php";
+                        var API_URL = Misc.host + "/non-wordpress/App/AddRequest.php";
                         WebClient webClient = new WebClient();
                         webClient.QueryString.Add("token", Credentials._token);
                         webClient.QueryString.Add("title", title);
@@ -311,7 +311,7 @@ namespace pellevel
                     {
                         btnAccept.Visibility = Visibility.Hidden;
                         btnCancel.Visibility = Visibility.Hidden;
-                        var API_URL = "https://store.example/non-wordpress/App/DeleteReq.php";
+                        var API_URL = Misc.host + "/non-wordpress/App/DeleteReq.php";
                         WebClient webClient = new WebClient();
                         webClient.QueryString.Add("token", Credentials._token);
                         webClient.QueryString.Add("id", request.id.ToString());
@@ -347,7 +347,7 @@ namespace pellevel
                         {
                             btnAccept.Visibility = Visibility.Hidden;
                             btnCancel.Visibility = Visibility.Hidden;
-                            var API_URL = "https://store.example/non-wordpress/App/DeleteReq.php";
+                            var API_URL = Misc.host + "/non-wordpress/App/DeleteReq.php";
                             WebClient webClient = new WebClient();
                             webClient.QueryString.Add("token", Credentials._token);
                             webClient.QueryString.Add("id", request.id.ToString());
@@ -386,7 +386,7 @@ namespace pellevel
             {
                 btnUpdate.Visibility = Visibility.Hidden;
                 btnCancel.Visibility = Visibility.Hidden;
-                var API_URL = "https://store.example/non-wordpress/App/UpdateReq.php";
+                var API_URL = Misc.host + "/non-wordpress/App/UpdateReq.php";
                 WebClient webClient = new WebClient();
                 webClient.QueryString.Add("token", Credentials._token);
                 webClient.QueryString.Add("id", request.id.ToString());

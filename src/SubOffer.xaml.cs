@@ -75,7 +75,7 @@ namespace pellevel
             string Response = "0";
             await Task.Run(() =>
             {
-                string url = "https://store.example/non-wordpress/App/SendMessage.php";
+                string url = Misc.host + "/non-wordpress/App/SendMessage.php";
                 WebClient wc = new WebClient();
                 wc.QueryString.Add("token", Credentials._token);
                 wc.QueryString.Add("message", message);
@@ -128,7 +128,7 @@ namespace pellevel
                     dispatcherTimer.Stop();
                     dispatcherTimer2.Tick -= dispatcherTimer_Tick2;
                     dispatcherTimer2.Stop();
-                    string url = "https://store.example/non-wordpress/App/Cancel_SubOffer.php";
+                    string url = Misc.host + "/non-wordpress/App/Cancel_SubOffer.php";
                     WebClient wc = new WebClient();
                     wc.QueryString.Add("token", Credentials._token);
                     // The cancel request uses order.id, while the chat and upload calls use subid.
@@ -187,7 +187,7 @@ namespace pellevel
                             HttpClient hkp = new HttpClient();
                             outgoingQueryString.Add("token", Credentials._token);
                             outgoingQueryString.Add("subid", subid.ToString());
-                            string url = "https://store.example/non-wordpress/App/UploadFile.php";
+                            string url = Misc.host + "/non-wordpress/App/UploadFile.php";
                             WebClient webClient = new WebClient
                             {
                                 QueryString = outgoingQueryString,
@@ -202,7 +202,7 @@ namespace pellevel
                 if (Response == "success")
                 {
                     //call api to change status of order
-                    string url = "https://store.example/non-wordpress/App/ChangeSubOfferStatus.php";
+                    string url = Misc.host + "/non-wordpress/App/ChangeSubOfferStatus.php";
                     WebClient wc = new WebClient();
                     wc.QueryString.Add("token", Credentials._token);
                     wc.QueryString.Add("subid", subid.ToString());
@@ -348,7 +348,7 @@ namespace pellevel
             {
                 try
                 {
-                    string url = "https://store.example/non-wordpress/App/GetChat.php";
+                    string url = Misc.host + "/non-wordpress/App/GetChat.php";
                     WebClient wc = new WebClient();
                     wc.QueryString.Add("token", Credentials._token);
                     // The chat is fetched by subid, even though the parameter is named order_id.

@@ -222,7 +222,7 @@ namespace pellevel
                     // written there and read only after the await.
                     await Task.Run(() =>
                    {
-                       var api_url = "https://tokenshop.example/non-wordpress/App/CreateTokenSell.php";
+                       var api_url = Misc.host + "/non-wordpress/App/CreateTokenSell.php";
 
                        WebClient CreateTokenSell_client = new WebClient();
                        CreateTokenSell_client.QueryString.Add("token", Credentials._token);
@@ -299,7 +299,7 @@ namespace pellevel
                     btnCancel.Visibility = Visibility.Hidden;
                     await Task.Run(() =>
                     {
-                        var api_url = "https://tokenshop.example/non-wordpress/App/CreateTokenSell.php";
+                        var api_url = Misc.host + "/non-wordpress/App/CreateTokenSell.php";
 
                         WebClient CreateTokenSell_client = new WebClient();
                         CreateTokenSell_client.QueryString.Add("token", Credentials._token);

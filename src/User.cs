@@ -43,7 +43,7 @@ namespace pellevel
             var client = new WebClient();
             client.QueryString.Add("token", Credentials._token);
             client.QueryString.Add("version", "2");
-            var data = client.UploadValues("https://store.example/non-wordpress/App/GetUser.php", "POST", client.QueryString);
+            var data = client.UploadValues(Misc.host + "/non-wordpress/App/GetUser.php", "POST", client.QueryString);
             var response = Encoding.UTF8.GetString(data);
             // Tabs and newlines are stripped, so a reply like "Version!\n" still matches the exact
             // comparison below.
@@ -90,7 +90,7 @@ namespace pellevel
         {
             var client = new WebClient();
             client.QueryString.Add("token", Credentials._token);
-            var data = client.UploadValues("https://store.example/non-wordpress/App/GetUser.php", "POST", client.QueryString);
+            var data = client.UploadValues(Misc.host + "/non-wordpress/App/GetUser.php", "POST", client.QueryString);
             var response = Encoding.UTF8.GetString(data);
             return response.ToString();
         }
@@ -127,7 +127,7 @@ namespace pellevel
             client.QueryString.Add("bank_shaba", bank_shaba);
             client.QueryString.Add("bank_name", bank_name);
 
-            var data = client.UploadValues("https://store.example/non-wordpress/App/SendUser.php", "POST", client.QueryString);
+            var data = client.UploadValues(Misc.host + "/non-wordpress/App/SendUser.php", "POST", client.QueryString);
             var response = Encoding.UTF8.GetString(data);
             return response.ToString();
         }

@@ -39,7 +39,7 @@ namespace pellevel
                 btnCancel.Visibility = Visibility.Hidden;
                 await Task.Run(() =>
                 {
-                    string url = "https://pellevel.example/non-wordpress/App/Withdraw.php";
+                    string url = Misc.host + "/non-wordpress/App/Withdraw.php";
                     WebClient client = new WebClient();
                     client.QueryString.Add("token", Credentials._token);
                     client.QueryString.Add("amount", amount.ToString());

@@ -201,7 +201,7 @@ namespace pellevel
 
         private string UploadStock(Stock s)
         {
-            string url = "https://goldstore.example/non-wordpress/App/UploadStock.php";
+            string url = Misc.host + "/non-wordpress/App/UploadStock.php";
             using (WebClient client = new WebClient())
             {
                 client.QueryString.Add("token", Credentials._token);
@@ -351,7 +351,7 @@ namespace pellevel
 
         private string UploadStockU(Stock s)
         {
-            string url = "https://goldstore.example/non-wordpress/App/UpdateStock.php";
+            string url = Misc.host + "/non-wordpress/App/UpdateStock.php";
             using (WebClient client = new WebClient())
             {
                 client.QueryString.Add("token", Credentials._token);
@@ -460,7 +460,7 @@ namespace pellevel
         #region DeleteStock
         private string DeleteReq(Stock s)
         {
-            string url = "https://goldstore.example/non-wordpress/App/RemoveStock.php";
+            string url = Misc.host + "/non-wordpress/App/RemoveStock.php";
             using (WebClient client = new WebClient())
             {
                 client.QueryString.Add("token", Credentials._token);

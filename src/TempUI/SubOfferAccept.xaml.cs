@@ -81,7 +81,7 @@ namespace pellevel.TempUI
         /// </summary>
         private string CreateSubOffer()
         {
-            string pellevelCreateSubOfferUrl = "https://pellevel.com/non-wordpress/App/CreateSubOffer.php";
+            string pellevelCreateSubOfferUrl = Misc.host + "/non-wordpress/App/CreateSubOffer.php";
             var createSubOfferclient = new WebClient();
             createSubOfferclient.QueryString.Add("token", Credentials._token);
             createSubOfferclient.QueryString.Add("amount", amount.ToString());
