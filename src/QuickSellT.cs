@@ -86,7 +86,7 @@ namespace pellevel
 
         private async void btnAccept_Click(object sender, RoutedEventArgs e)
         {
-            if (comboBox_Region.SelectedItem == null || comboBox_Faction.SelectedItem == null || tbGold.Text == "" || tbGold.Text == null)
+            if (comboBox_Region.SelectedItem == null || comboBox_Faction.SelectedItem == null || tbGold.Text == "" || tbGold.Text == "مقدار گلد" || tbGold.Text == null)
             {
                 pellevel.TempUI.Error c = new pellevel.TempUI.Error();
                 c.tblMessage.Text = "ورودی های خود را چک کنید!";

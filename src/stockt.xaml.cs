@@ -106,7 +106,7 @@ namespace pellevel
         {
             // Region and faction need a selection and gold must be non-empty. The realm list for
             // the chosen region and type is checked next.
-            if (comboBox_Region.SelectedItem == null || comboBox_Faction.SelectedItem == null || tbGold.Text=="" || tbGold.Text == null)
+            if (comboBox_Region.SelectedItem == null || comboBox_Faction.SelectedItem == null || tbGold.Text=="" || tbGold.Text == "مقدار گلد" || tbGold.Text == null)
             {
                 new pellevel.TempUI.Error() { tblMessage = { Text = "ورودی های خود را چک کنید!" } }.ShowDialog();
                 return;
@@ -173,6 +173,7 @@ namespace pellevel
                 // were.
                 await GetUpload(stock);
                 stock.id = Convert.ToInt32(detail);
+                id.Text = Convert.ToString(stock.id);
 
                 tbStatus.Text = "فعال";
                 tbStatus.Foreground = Brushes.GreenYellow;
@@ -299,7 +300,7 @@ namespace pellevel
             Stock s = new Stock();
             s.id = stock.id;
             // The id is read from the hidden id TextBlock, which SetST fills from the loaded
-            // listing.
+            // listing and btnAccept_Click from the new one.
             s.id = Convert.ToInt32(id.Text);
             s.gold = Convert.ToInt32(tbGold.Text);
             s.is_classic = (checkBox_IsClassic.IsChecked == true) ? "1" : "0";
@@ -377,7 +378,7 @@ namespace pellevel
         private void comboBox_Region_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
 
-            if (comboBox_Region.Text=="")
+            if (e.AddedItems.Count == 0)
             {
                 return;
             }
