@@ -1,5 +1,6 @@
 using Newtonsoft.Json.Linq;
 using System;
+using System.Collections.Specialized;
 using System.Net;
 using System.Text;
 using System.Threading.Tasks;
@@ -27,16 +28,18 @@ namespace pellevel
 
             WebClient webClient = new WebClient();
 
-            webClient.QueryString.Add("loginUser", Credentials.username);
-            webClient.QueryString.Add("loginPass", Credentials.password);
+            // The fields go in the form body alone, so the password stays out of the URL.
+            NameValueCollection values = new NameValueCollection();
+            values.Add("loginUser", Credentials.username);
+            values.Add("loginPass", Credentials.password);
 
-            webClient.QueryString.Add("message", message);
-            webClient.QueryString.Add("isOffer", isOffer ? "1" : "0");
-            webClient.QueryString.Add("subid", subid.ToString());
+            values.Add("message", message);
+            values.Add("isOffer", isOffer ? "1" : "0");
+            values.Add("subid", subid.ToString());
 
             // UploadValues runs synchronously before Task.FromResult wraps it, so the calling
             // thread blocks until the server answers. A failed request throws here.
-            byte[] result = await Task.FromResult(webClient.UploadValues(url, "POST", webClient.QueryString));//get object
+            byte[] result = await Task.FromResult(webClient.UploadValues(url, "POST", values));//get object
 
             string responsebody = Encoding.UTF8.GetString(result);
 

@@ -7,6 +7,8 @@ namespace pellevel
     using System.Windows;
     using System.Windows.Controls;
     using System.Net;
+    using System.Collections.Specialized;
+    using System.Security.Cryptography;
 
     public static class Credentials
     {
@@ -32,19 +34,21 @@ namespace pellevel
         {
             var client = new WebClient();
             var dataa = Misc.host + "/non-wordpress/App/credentials/Login.php";
-            client.QueryString.Add("loginUser", username);
-            client.QueryString.Add("loginPass", password);
-            client.QueryString.Add("ssid", DeviceID());
-            client.QueryString.Add("version", "2");
+            // The fields go in the form body alone, so the password stays out of the URL.
+            var values = new NameValueCollection();
+            values.Add("loginUser", username);
+            values.Add("loginPass", password);
+            values.Add("ssid", DeviceID());
+            values.Add("version", "2");
             if (mail == true)
             {
-                client.QueryString.Add("mail", "1");
+                values.Add("mail", "1");
             }
             else
             {
-                client.QueryString.Add("mail", "0");
+                values.Add("mail", "0");
             }
-            var data = client.UploadValues(dataa, "POST", client.QueryString);
+            var data = client.UploadValues(dataa, "POST", values);
             Response = Encoding.UTF8.GetString(data).ToString();
 
             if (Response == "First Login Failed" || Response == "Login Failed" || Response == "First Login Failed\n" || Response == "Login Failed\n")
@@ -95,11 +99,12 @@ namespace pellevel
         {
             var client = new WebClient();
             var dataa = Misc.host + "/non-wordpress/App/credentials/Register2.php";
-            client.QueryString.Add("loginUser", username);
-            client.QueryString.Add("loginPass", password);
-            client.QueryString.Add("loginEmail", email);
-            client.QueryString.Add("ssid", DeviceID());
-            var data = client.UploadValues(dataa, "POST", client.QueryString);
+            var values = new NameValueCollection();
+            values.Add("loginUser", username);
+            values.Add("loginPass", password);
+            values.Add("loginEmail", email);
+            values.Add("ssid", DeviceID());
+            var data = client.UploadValues(dataa, "POST", values);
             Response = Encoding.UTF8.GetString(data).ToString();
             if(Response == "Success")
             {
@@ -127,8 +132,7 @@ namespace pellevel
             {
                 key.SetValue("EMAIL", "");
             }
-            // Stored as Base64 of ASCII bytes and reversed by DecryptString. Non-ASCII characters
-            // become '?' and do not round-trip.
+            // Encrypted for this Windows user and reversed by DecryptString.
             key.SetValue("PASSWORD", EncryptString(password));
         }
 
@@ -178,7 +182,8 @@ namespace pellevel
         }
 
         /// <summary>
-        /// Malformed Base64 yields "" instead of an exception. A null input is not caught.
+        /// Malformed Base64 yields "" instead of an exception. A null input is not caught. A value
+        /// that was stored as plain Base64 of ASCII bytes, as earlier versions did, is read as such.
         /// </summary>
         private static string DecryptString(string encrString)
         {
@@ -187,18 +192,22 @@ namespace pellevel
                 byte[] b;
                 String decrypted;
                 b = System.Convert.FromBase64String(encrString);
-                decrypted = System.Text.ASCIIEncoding.ASCII.GetString(b);
+                decrypted = Encoding.UTF8.GetString(ProtectedData.Unprotect(b, null, DataProtectionScope.CurrentUser));
                 return decrypted;
             }
             catch (FormatException fe)
             {
                 return "";
             }
+            catch (CryptographicException)
+            {
+                return System.Text.ASCIIEncoding.ASCII.GetString(System.Convert.FromBase64String(encrString));
+            }
         } //end function DecryptString
 
         private static string EncryptString(string strEncrypted)
         {
-            byte[] b = System.Text.ASCIIEncoding.ASCII.GetBytes(strEncrypted);
+            byte[] b = ProtectedData.Protect(Encoding.UTF8.GetBytes(strEncrypted), null, DataProtectionScope.CurrentUser);
             string encrypted = System.Convert.ToBase64String(b);
             return encrypted;
         } //end function EncryptString

@@ -1,5 +1,6 @@
 using MahApps.Metro.IconPacks;
 using System.Collections.Generic;
+using System.Collections.Specialized;
 using System.ComponentModel;
 using System.Data;
 using System.Windows;
@@ -587,13 +588,15 @@ namespace pellevel
                     WebClient client = new WebClient();
                     // The name and password come from the earlier sign-in attempt, because
                     // btnSignIn_Click stored them in Credentials.
-                    client.QueryString.Add("loginUser", Credentials.username);
-                    client.QueryString.Add("loginPass", Credentials.password);
-                    client.QueryString.Add("code", tbCode2.Text);
-                    client.QueryString.Add("PhoneNo", Credentials.phone);
-                    client.QueryString.Add("ssid", Credentials.ssid);
+                    // The fields go in the form body alone, so the password stays out of the URL.
+                    NameValueCollection values = new NameValueCollection();
+                    values.Add("loginUser", Credentials.username);
+                    values.Add("loginPass", Credentials.password);
+                    values.Add("code", tbCode2.Text);
+                    values.Add("PhoneNo", Credentials.phone);
+                    values.Add("ssid", Credentials.ssid);
 
-                    byte[] response = client.UploadValues(url, "POST", client.QueryString);
+                    byte[] response = client.UploadValues(url, "POST", values);
 
                     string temp = System.Text.Encoding.UTF8.GetString(response).ToString();
 
@@ -750,13 +753,15 @@ namespace pellevel
                     string url = Misc.host + "/non-wordpress/App/credentials/VerifySMS3.php";
 
                     WebClient client = new WebClient();
-                    client.QueryString.Add("loginUser", Credentials.username);
-                    client.QueryString.Add("loginPass", Credentials.password);
-                    client.QueryString.Add("code", tbCode3.Text);
-                    client.QueryString.Add("PhoneNo", Credentials.phone);
-                    client.QueryString.Add("ssid", Credentials.ssid);
+                    // The fields go in the form body alone, so the password stays out of the URL.
+                    NameValueCollection values = new NameValueCollection();
+                    values.Add("loginUser", Credentials.username);
+                    values.Add("loginPass", Credentials.password);
+                    values.Add("code", tbCode3.Text);
+                    values.Add("PhoneNo", Credentials.phone);
+                    values.Add("ssid", Credentials.ssid);
 
-                    byte[] response = client.UploadValues(url, "POST", client.QueryString);
+                    byte[] response = client.UploadValues(url, "POST", values);
 
                     string temp = System.Text.Encoding.UTF8.GetString(response).ToString();
 

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Specialized;
 using System.Management;
 using System.Text;
 using System.Text.RegularExpressions;
@@ -70,8 +71,8 @@ namespace pellevel
             if (btnSignIn != null)
             {
                 // Sign-in needs at least 4 characters of user name or e-mail and at least 7 of
-                // password.
-                if (tbUsername.Text.Length >= 4 && tbPass.Password.Length > 6)
+                // password, neither of them the placeholder.
+                if (tbUsername.Text.Length >= 4 && tbPass.Password.Length > 6 && tbUsername.Text != "ایمیل یا نام کاربری" && tbPass.Password != "Password")
                 {
                     btnSignIn.IsEnabled = true;
                     btnSignIn.Opacity = 1;
@@ -163,7 +164,7 @@ namespace pellevel
             if (Regex.Match(password, @"[a-z]", RegexOptions.ECMAScript).Success &&
               Regex.Match(password, @"[A-Z]", RegexOptions.ECMAScript).Success)
                 score++;
-            if (Regex.Match(password, @".[!,@,#,$,%,^,&,*,?,_,~,-,£,(,)]", RegexOptions.ECMAScript).Success)
+            if (Regex.Match(password, @"[!,@,#,$,%,^,&,*,?,_,~,-,£,(,)]", RegexOptions.ECMAScript).Success)
                 score++;
 
             return score;
@@ -343,13 +344,15 @@ namespace pellevel
                 {
                     string verifyUrl = Misc.host + "/non-wordpress/App/credentials/VerifyEmail.php";
                     WebClient client = new WebClient();
-                    client.QueryString.Add("loginUser", Credentials.username);
-                    client.QueryString.Add("loginPass", Credentials.password);
-                    client.QueryString.Add("code", tbCode.Text);
+                    NameValueCollection values = new NameValueCollection();
+                    values.Add("loginUser", Credentials.username);
+                    values.Add("loginPass", Credentials.password);
+                    values.Add("code", tbCode.Text);
                     // The device id lets the server tie the returned token to this computer.
-                    client.QueryString.Add("ssid", Credentials.DeviceID());
-                    // The collected values are posted as the form body.
-                    byte[] result = client.UploadValues(verifyUrl, "POST", client.QueryString);
+                    values.Add("ssid", Credentials.DeviceID());
+                    // The collected values are posted as the form body alone, so the password
+                    // stays out of the URL.
+                    byte[] result = client.UploadValues(verifyUrl, "POST", values);
                     string response = System.Text.Encoding.UTF8.GetString(result).ToString();
                     // An expired code sends the user back to sign in for a new code. A wrong code
                     // keeps this panel open for another try.
@@ -432,7 +435,7 @@ namespace pellevel
             if (tbUsernameu.Text != "نام کاربری" && tbUsername != null)
             {
                 Credentials.username = tbUsernameu.Text;
-                if (tbUsernameu.Text.Length < 4)
+                if (tbUsernameu.Text.Length < 5)
                 {
                     IconUser.Foreground = Brushes.Red;
                 }

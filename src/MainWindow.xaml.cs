@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Collections.Specialized;
 using System.Diagnostics;
 using System.Net;
 using System.Net.Http;
@@ -315,9 +316,11 @@ namespace pellevel
         {
             String URL = Misc.host + "/non-wordpress/App/GetWallet.php";
             WebClient webClient = new WebClient();
-            webClient.QueryString.Add("loginUser", Credentials.username);
-            webClient.QueryString.Add("loginPass", Credentials.password);
-            byte[] responseArray = webClient.UploadValues(URL, "POST", webClient.QueryString);
+            // The fields go in the form body alone, so the password stays out of the URL.
+            NameValueCollection values = new NameValueCollection();
+            values.Add("loginUser", Credentials.username);
+            values.Add("loginPass", Credentials.password);
+            byte[] responseArray = webClient.UploadValues(URL, "POST", values);
             string responseStr = System.Text.Encoding.ASCII.GetString(responseArray);
             String[] session = responseStr.ToString().Split(new char[] { '&' }, 2);
             // Every character except digits and dots is dropped. For example, "ok&12,345.5"

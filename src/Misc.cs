@@ -3,6 +3,7 @@ using Microsoft.Win32;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
+using System.Collections.Specialized;
 using System.Globalization;
 using System.Linq;
 using System.Management;
@@ -65,11 +66,13 @@ namespace pellevel
 
             string url = Misc.host + "/non-wordpress/App/GetStocks.php";
             WebClient client = new WebClient();
-            client.QueryString.Add("loginUser", Credentials.username);
-            client.QueryString.Add("loginPass", Credentials.password);
+            // The fields go in the form body alone, so the password stays out of the URL.
+            NameValueCollection values = new NameValueCollection();
+            values.Add("loginUser", Credentials.username);
+            values.Add("loginPass", Credentials.password);
             // Task.FromResult only wraps a finished value, so UploadValues runs and blocks on the
             // caller's thread before the await.
-            byte[] result = await Task.FromResult(client.UploadValues(url, "POST", client.QueryString));
+            byte[] result = await Task.FromResult(client.UploadValues(url, "POST", values));
             string response = Encoding.UTF8.GetString(result);
             return response.ToString();
         }
@@ -159,13 +162,15 @@ namespace pellevel
 
             string url = Misc.host + "/non-wordpress/App/GetOrders.php";
             WebClient client = new WebClient();
-            client.QueryString.Add("loginUser", Credentials.username);
-            client.QueryString.Add("loginPass", Credentials.password);
-            client.QueryString.Add("status", "New");
-            client.QueryString.Add("region", region);
-            client.QueryString.Add("realm", realm);
-            client.QueryString.Add("faction", faction);
-            byte[] result = await Task.FromResult(client.UploadValues(url, "POST", client.QueryString));
+            // The fields go in the form body alone, so the password stays out of the URL.
+            NameValueCollection values = new NameValueCollection();
+            values.Add("loginUser", Credentials.username);
+            values.Add("loginPass", Credentials.password);
+            values.Add("status", "New");
+            values.Add("region", region);
+            values.Add("realm", realm);
+            values.Add("faction", faction);
+            byte[] result = await Task.FromResult(client.UploadValues(url, "POST", values));
             string response = Encoding.UTF8.GetString(result);
             return response.ToString();
         }
@@ -173,6 +178,7 @@ namespace pellevel
         public static async Task FetchOrders()
         {
             int count = 0;
+            ordersString = "";
             // For each stock, the new orders for its region, server and faction are fetched and
             // spliced into one JSON array text.
             foreach (var item in stocks)
@@ -180,6 +186,11 @@ namespace pellevel
                 // data is the inner request task, and .Result waits for it to finish.
                 var data = await Task.FromResult(GetOrders(item.region, item.server, item.faction));
                 string res = data.Result;
+                // An empty reply array adds nothing.
+                if (res == "[]")
+                {
+                    continue;
+                }
                 // Each reply is a JSON array. Its closing bracket becomes a comma, and replies
                 // after the first also lose their opening bracket, so "[a]" and "[b]" become "[a,"
                 // and "b,".
@@ -192,7 +203,8 @@ namespace pellevel
                 count++;
                 ordersString += res;
             }
-            ordersString.Remove(ordersString.Length - 3,1);
+            // The last comma makes way for the closing bracket; with no orders the array is empty.
+            ordersString = ordersString == "" ? "[" : ordersString.Remove(ordersString.Length - 1);
             ordersString += "]";
             _orders = JsonConvert.DeserializeObject<Order[]>(ordersString);
         }

@@ -3,6 +3,7 @@ namespace pellevel
     using Newtonsoft.Json;
     using Newtonsoft.Json.Linq;
     using System;
+    using System.Collections.Specialized;
     using System.Net;
     using System.Text;
     using System.Text.RegularExpressions;
@@ -96,11 +97,11 @@ namespace pellevel
         }
 
         /// <summary>
-        /// Task.FromResult runs MakeReq synchronously on the calling thread before the await.
+        /// MakeReq runs on the thread pool, so the calling thread stays free while it waits.
         /// </summary>
         public async Task SetUser()
         {
-            string result = await Task.FromResult(MakeReq());
+            string result = await Task.Run(() => MakeReq());
             // Success is the body "1", with or without a trailing newline. Any other reply sets
             // done to false.
             if (result == "1" || result == "1\n")
@@ -120,14 +121,16 @@ namespace pellevel
         private string MakeReq()
         {
             var client = new WebClient();
-            client.QueryString.Add("loginUser", Credentials.username);
-            client.QueryString.Add("loginPass", Credentials.password);
-            client.QueryString.Add("phone", phone);
-            client.QueryString.Add("bank_card", bank_card);
-            client.QueryString.Add("bank_shaba", bank_shaba);
-            client.QueryString.Add("bank_name", bank_name);
+            // The fields go in the form body alone, so the password stays out of the URL.
+            var values = new NameValueCollection();
+            values.Add("loginUser", Credentials.username);
+            values.Add("loginPass", Credentials.password);
+            values.Add("phone", phone);
+            values.Add("bank_card", bank_card);
+            values.Add("bank_shaba", bank_shaba);
+            values.Add("bank_name", bank_name);
 
-            var data = client.UploadValues(Misc.host + "/non-wordpress/App/SendUser.php", "POST", client.QueryString);
+            var data = client.UploadValues(Misc.host + "/non-wordpress/App/SendUser.php", "POST", values);
             var response = Encoding.UTF8.GetString(data);
             return response.ToString();
         }

@@ -1,3 +1,5 @@
+using System;
+using System.Text;
 using Microsoft.Win32;
 using pellevel;
 using Xunit;
@@ -31,16 +33,25 @@ namespace pellevel.Tests
             {
                 Assert.False(Credentials.CheckRegistry());
                 Credentials.username = "seller1";
-                Credentials.password = "Secret#123";
+                Credentials.password = "رمز#1234";
                 Credentials.email = null;
                 Credentials.WriteToRegistry();
                 Credentials.username = Credentials.password = Credentials.email = null;
 
+                // The stored password can't be read back by decoding it alone.
+                string stored = (string)Registry.CurrentUser.OpenSubKey(@"SOFTWARE\PELLEVEL").GetValue("PASSWORD");
+                Assert.DoesNotContain("رمز", Encoding.UTF8.GetString(Convert.FromBase64String(stored)));
+
                 Assert.True(Credentials.CheckRegistry());
                 Credentials.ReadFromRegistry();
                 Assert.Equal("seller1", Credentials.username);
-                Assert.Equal("Secret#123", Credentials.password);
+                Assert.Equal("رمز#1234", Credentials.password);
                 Assert.Equal("", Credentials.email);
+
+                // A password saved by an earlier version, as Base64 alone, still signs in.
+                Registry.CurrentUser.OpenSubKey(@"SOFTWARE\PELLEVEL", true).SetValue("PASSWORD", "U2VjcmV0IzEyMw==");
+                Credentials.ReadFromRegistry();
+                Assert.Equal("Secret#123", Credentials.password);
             }
             finally
             {

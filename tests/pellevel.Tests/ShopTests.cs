@@ -45,6 +45,34 @@ namespace pellevel.Tests
             server.Save(s);
         }
 
+        /// <summary>
+        /// The address of the one request that call sends, caught by a listener of its own that
+        /// answers it with an empty reply.
+        /// </summary>
+        private static string UrlOf(Action call)
+        {
+            TcpListener free = new TcpListener(IPAddress.Loopback, 0);
+            free.Start();
+            string host = "http://localhost:" + ((IPEndPoint)free.LocalEndpoint).Port;
+            free.Stop();
+            HttpListener listener = new HttpListener();
+            listener.Prefixes.Add(host + "/");
+            listener.Start();
+            Task<string> seen = Task.Run(() =>
+            {
+                HttpListenerContext ctx = listener.GetContext();
+                ctx.Response.Close();
+                return ctx.Request.RawUrl;
+            });
+            string shop = Misc.host;
+            Misc.host = host;
+            try { call(); }
+            finally { Misc.host = shop; }
+            string url = seen.Result;
+            listener.Stop();
+            return url;
+        }
+
         private static void SignUp(string name)
         {
             Credentials.username = name;
@@ -70,6 +98,9 @@ namespace pellevel.Tests
             Credentials.email = "reg1@mail.test";
             Assert.Equal(0, Credentials.Register());
             Assert.Equal("existing_user_email", Credentials.Response);
+
+            // The password travels in the form body, never in the address that logs keep.
+            Assert.DoesNotContain("Secret", UrlOf(() => Credentials.Register()));
         }
 
         [Fact]
@@ -94,6 +125,7 @@ namespace pellevel.Tests
             Edit(s => s.min_version = 3);
             Assert.Equal(0, Credentials.Login());
             Assert.Equal("Version!", Credentials.Response);
+            Assert.DoesNotContain("Secret", UrlOf(() => Credentials.Login()));
         }
 
         [Fact]
@@ -202,6 +234,7 @@ namespace pellevel.Tests
             Credentials.password = "Wrong#123";
             await details.SetUser();
             Assert.False(details.done);
+            Assert.DoesNotContain("Wrong", UrlOf(() => details.SetUser().Wait()));
         }
 
         [Fact]
@@ -214,6 +247,7 @@ namespace pellevel.Tests
             Assert.Equal("سلام", chat.message);
             Assert.Equal(42, chat.offer_id);
             Assert.Equal(1, chat.is_offer);
+            Assert.DoesNotContain("Secret", UrlOf(() => Chat.SendChat("hi", 42, true).Wait()));
         }
     }
 }
