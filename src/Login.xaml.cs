@@ -77,8 +77,9 @@ namespace pellevel
             }
             if(btnSignIn != null)
             {
-                // Sign-in rules: the name needs at least 4 characters and the password at least 7.
-                if(tbUsername.Text.Length >= 4 && tbPass.Password.Length > 6)
+                // Sign-in rules: the name needs at least 4 characters and the password at least 7,
+                // neither of them the placeholder.
+                if(tbUsername.Text.Length >= 4 && tbPass.Password.Length > 6 && tbUsername.Text != "ایمیل یا نام کاربری" && tbPass.Password != "Password")
                 {
                     btnSignIn.IsEnabled = true;
                     btnSignIn.Opacity = 1;
@@ -129,15 +130,16 @@ namespace pellevel
         }
 
         /// <summary>
-        /// Returns from sign-up to sign-in. The sign-up steps are collapsed only once the user has
-        /// passed the first phone step, so an untouched form keeps its phone panel.
+        /// Returns from sign-up to sign-in. Once the user has passed the first phone step, the
+        /// sign-up steps go back to the phone panel, so sign-up opens there again.
         /// </summary>
         private void btnSignInS_Click(object sender, RoutedEventArgs e)
         {
             if(Sup3.Visibility == Visibility.Visible ||
                 Sup1.Visibility == Visibility.Visible)
             {
-                Sup2.Visibility = Sup3.Visibility = Sup1.Visibility = Visibility.Collapsed;
+                Sup3.Visibility = Sup1.Visibility = Visibility.Collapsed;
+                Sup2.Visibility = Visibility.Visible;
             }
          
 
@@ -160,7 +162,19 @@ namespace pellevel
             Credentials.password = tbPass.Password;
             // Credentials.Login returns 1 only on success. Otherwise Credentials.Response says
             // why: a first login, a new device, or an error shown as it is.
-            if (Credentials.Login() == 1)
+            int login = 0;
+            try
+            {
+                login = Credentials.Login();
+            }
+            catch (Exception ex)
+            {
+                Error err = new Error();
+                err.tblMessage.Text = ex.Message;
+                err.ShowDialog();
+                return;
+            }
+            if (login == 1)
             {
                 // The token is written before LoginValid closes the window, so it is stored even
                 // though the window goes away.
@@ -172,7 +186,7 @@ namespace pellevel
                 GridM.Visibility = Visibility.Collapsed;
                 GridA.Visibility = Visibility.Visible;
             }
-            else if(Credentials.Response.Substring(0, 4) == "ssid")
+            else if(Credentials.Response.StartsWith("ssid:"))
             {
                 string[] result = Credentials.Response.Split(new char[] { ':' }, 2);
                 aPhone = result[1];
@@ -203,7 +217,9 @@ namespace pellevel
                     err.Title = "Success";
                     err.tblMessage.Text = "ثبت نام با موفقیت انجام شد!";
                     err.ShowDialog();
-                    Sup2.Visibility = Sup3.Visibility = Sup1.Visibility = Sup.Visibility = Visibility.Collapsed;
+                    Sup3.Visibility = Sup1.Visibility = Sup.Visibility = Visibility.Collapsed;
+                    // A later sign-up starts again at the phone step.
+                    Sup2.Visibility = Visibility.Visible;
                     Sin.Visibility = Visibility.Visible;
                 }
                 else
@@ -263,9 +279,7 @@ namespace pellevel
             if (Regex.Match(password, @"[a-z]", RegexOptions.ECMAScript).Success &&
               Regex.Match(password, @"[A-Z]", RegexOptions.ECMAScript).Success)
                 score++;
-            // The leading "." means a symbol counts only when at least one character comes before
-            // it.
-            if (Regex.Match(password, @".[!,@,#,$,%,^,&,*,?,_,~,-,£,(,)]", RegexOptions.ECMAScript).Success)
+            if (Regex.Match(password, @"[!,@,#,$,%,^,&,*,?,_,~,-,£,(,)]", RegexOptions.ECMAScript).Success)
                 score++;
             return score;
         }
@@ -311,7 +325,7 @@ namespace pellevel
             Credentials.email = tbEmail.Text;
         }
 
-        private void tbUsernameu_TextInput(object sender, TextCompositionEventArgs e)
+        private void tbUsernameu_TextInput(object sender, TextChangedEventArgs e)
         {
             // The name is copied before CheckInput so Credentials holds what was just checked.
             Credentials.username = tbUsernameu.Text;
@@ -544,7 +558,7 @@ namespace pellevel
                         err.tblMessage.Text = "این شماره قبلا ثبت شده است!";
                         err.ShowDialog();
                     }
-                    else if (temp == "failed")
+                    else if (temp == "failed" || temp == "")
                     {
                         Error err = new Error();
                         err.tblMessage.Text = "خطا لطفا مجددا تلاش نمایید!";
@@ -770,11 +784,9 @@ namespace pellevel
                         Error err = new Error();
                         err.tblMessage.Text = "کد منقضی شده است!";
                         err.ShowDialog();
-                        tbPhone2.IsReadOnly = false;
-                        border1.Visibility = Visibility.Collapsed;
-                        btnSendP2.Visibility = Visibility.Visible;
-                        tbCode2.Visibility = Visibility.Collapsed;
-                        btnSendC2.Visibility = Visibility.Collapsed;
+                        // Back to sign-in, where signing in again sends a new code.
+                        GridS.Visibility = Visibility.Collapsed;
+                        GridM.Visibility = Visibility.Visible;
                     }
                     else if (temp == "wrong!")
                     {

@@ -183,23 +183,22 @@ namespace pellevel
 
         private async void Window_Loaded(object sender, RoutedEventArgs e)
         {
+            // The tick handlers are attached only here, once, before the first load, so a reload
+            // by EnableApp after a failed first load has timers to start. EnableApp only stops and
+            // starts the timers, so the handlers are never attached twice.
+            this.SlowTimer.Tick += new EventHandler(Slow_Tick);
+            this.QuickTimer.Tick += new EventHandler(Fast_Tick);
+            // The slow refresh (user, invoices, withdrawals, tokens, deliveries and prices)
+            // runs every 30 seconds.
+            this.SlowTimer.Interval = new TimeSpan(0, 0, 30);
+            // The fast refresh (offers and quick sells) runs every 5 seconds.
+            this.QuickTimer.Interval = new TimeSpan(0, 0, 5);
 
             await CheckData();
 
-            // The tick handlers are attached only here, once, after the first successful login.
-            // EnableApp only stops and starts the timers, so the handlers are never attached
-            // twice.
             if (Credentials.loggedIn)
             {
-                this.SlowTimer.Tick += new EventHandler(Slow_Tick);
-                this.QuickTimer.Tick += new EventHandler(Fast_Tick);
-                // The slow refresh (user, invoices, withdrawals, tokens, deliveries and prices)
-                // runs every 30 seconds.
-                this.SlowTimer.Interval = new TimeSpan(0, 0, 30);
                 this.SlowTimer.Start();
-
-                // The fast refresh (offers and quick sells) runs every 5 seconds.
-                this.QuickTimer.Interval = new TimeSpan(0, 0, 5);
                 this.QuickTimer.Start();
             }
             else
@@ -891,6 +890,11 @@ namespace pellevel
 
             foreach (UIElement el in toRemove)
             {
+                // A special row that goes takes its place in SpecialCount with it.
+                if ((el as OfferT).order.special == "1")
+                {
+                    SpecialCount--;
+                }
                 this.spOffers.Children.Remove(el);
             }
 
@@ -899,6 +903,7 @@ namespace pellevel
             if(Misc._orders.Length == 0)
             {
                 this.spOffers.Children.Clear();
+                SpecialCount = 0;
             }
             if (Misc._quickSells == null)
                 return;
@@ -1148,7 +1153,7 @@ namespace pellevel
                             break;
                         }
                         else
-                        if ((obj as TokenT).token.status != null || (obj as TokenT).token.status != "")
+                        if ((obj as TokenT).token.status != null && (obj as TokenT).token.status != "")
                             (obj as TokenT).Visibility = Visibility.Visible;
                     }
                 }
@@ -1162,6 +1167,7 @@ namespace pellevel
                     tt.token.status = to.status;
                     tt.token.time = to.time;
                     tt.token.type = to.type;
+                    tt.token.details = to.details;
                     tt.SetToken();
                     spgameTime.Children.Insert(0, tt);
                 }
@@ -1311,7 +1317,18 @@ namespace pellevel
             // The button is hidden so the dialog cannot be opened twice. The timers are stopped so
             // no tick changes spgameTime while the modal dialog is open.
             btnAddReq.Visibility = Visibility.Hidden;
-            await Task.Run(() => Misc.GetPrices());
+            try
+            {
+                await Task.Run(() => Misc.GetPrices());
+            }
+            catch (Exception)
+            {
+                // A failed fetch disables the app like the timed refreshes do; its retry restarts
+                // the timers.
+                DisableApp();
+                btnAddReq.Visibility = Visibility.Visible;
+                return;
+            }
             QuickTimer.Stop();
             SlowTimer.Stop();
             TokenSell tosell = new TokenSell();
@@ -1319,7 +1336,16 @@ namespace pellevel
             // After the dialog closes, the user is refreshed and Misc._tokens is merged into the
             // list the same way SlowCheck does it. The button and both timers come back
             // afterwards.
-            await Task.Run(() => Misc.user.GetUser());
+            try
+            {
+                await Task.Run(() => Misc.user.GetUser());
+            }
+            catch (Exception)
+            {
+                DisableApp();
+                btnAddReq.Visibility = Visibility.Visible;
+                return;
+            }
 
 
             foreach (Token to in Misc._tokens)
@@ -1361,7 +1387,7 @@ namespace pellevel
                             break;
                         }
                         else
-                        if ((obj as TokenT).token.status != null || (obj as TokenT).token.status != "")
+                        if ((obj as TokenT).token.status != null && (obj as TokenT).token.status != "")
                             (obj as TokenT).Visibility = Visibility.Visible;
                     }
                 }
@@ -1375,6 +1401,7 @@ namespace pellevel
                     tt.token.status = to.status;
                     tt.token.time = to.time;
                     tt.token.type = to.type;
+                    tt.token.details = to.details;
                     tt.SetToken();
                     spgameTime.Children.Insert(0, tt);
                 }

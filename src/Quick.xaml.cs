@@ -87,32 +87,41 @@ namespace pellevel
 
             await Task.Run(() =>
             {
-                string url = Misc.host + "/non-wordpress/App/SendMessage.php";
-                WebClient client = new WebClient();
-                client.QueryString.Add("token", Credentials._token);
-                client.QueryString.Add("message", msg);
-                client.QueryString.Add("isOffer", "0");
-                client.QueryString.Add("subid", qs.id.ToString());
-                byte[] result = client.UploadValues(url, "POST", client.QueryString);
-                string response = Encoding.UTF8.GetString(result);
-                Response = response.ToString();
+                try
+                {
+                    string url = Misc.host + "/non-wordpress/App/SendMessage.php";
+                    WebClient client = new WebClient();
+                    client.QueryString.Add("token", Credentials._token);
+                    client.QueryString.Add("message", msg);
+                    client.QueryString.Add("isOffer", "0");
+                    client.QueryString.Add("subid", qs.id.ToString());
+                    byte[] result = client.UploadValues(url, "POST", client.QueryString);
+                    string response = Encoding.UTF8.GetString(result);
+                    Response = response.ToString();
+                }
+                catch (Exception)
+                {
+                    // A failed send keeps Response "0".
+                }
                 return;
             });
-            // The server replies with the new message id, and "0" leaves the status unmarked.
-            if (Response != "0")
+            // The server replies with the new message id; "0", or a reply that is not a number,
+            // leaves the status unmarked.
+            int id;
+            if (int.TryParse(Response, out id) && id != 0)
             {
                 message.tblMessageStatus.Text = "Sent";
             }
-            message.id = Convert.ToInt32(Response);
+            message.id = id;
             if (GotChats == null)
             {
                 GotChats = new int[1];
-                GotChats[0] = Convert.ToInt32(Response);
+                GotChats[0] = id;
             }
             else
             {
                 // Recording the id stops the next poll from adding this message again.
-                GotChats = GotChats.Concat(new[] { Convert.ToInt32(Response) }).ToArray();
+                GotChats = GotChats.Concat(new[] { id }).ToArray();
             }
             if (!dispatcherTimer.IsEnabled)
             {
@@ -145,13 +154,22 @@ namespace pellevel
                     dispatcherTimer.Stop();
                     dispatcherTimer2.Tick -= dispatcherTimer_Tick2;
                     dispatcherTimer2.Stop();
-                    string url = Misc.host + "/non-wordpress/App/ChangeQuickSellStatus.php";
-                    WebClient client = new WebClient();
-                    client.QueryString.Add("token", Credentials._token);
-                    client.QueryString.Add("id", qs.id.ToString());
-                    client.QueryString.Add("status", "Canceled");
-                    byte[] result = client.UploadValues(url, "POST", client.QueryString);
-                    string response = Encoding.UTF8.GetString(result);
+                    try
+                    {
+                        string url = Misc.host + "/non-wordpress/App/ChangeQuickSellStatus.php";
+                        WebClient client = new WebClient();
+                        client.QueryString.Add("token", Credentials._token);
+                        client.QueryString.Add("id", qs.id.ToString());
+                        client.QueryString.Add("status", "Canceled");
+                        byte[] result = client.UploadValues(url, "POST", client.QueryString);
+                        string response = Encoding.UTF8.GetString(result);
+                    }
+                    catch (Exception)
+                    {
+                        // The window still closes; the quick sell stays active on the server, and
+                        // the next load opens it again.
+                        new Error { tblMessage = { Text = "خطا در برقراری ارتباط!" } }.ShowDialog();
+                    }
                 }
             }
             // Runs on every close path, so a pending tick cannot reach a closed window. It also
@@ -193,8 +211,8 @@ namespace pellevel
             try
             {
                 string Response = "";
-                // Files are uploaded one at a time, and Response keeps only the reply to the last
-                // upload.
+                // Files are uploaded one at a time, and the first one that fails stops the rest, so
+                // Response is "success" only when every file was stored.
                 foreach (var item in files)
                 {
                     await Task.Run(() =>
@@ -209,6 +227,10 @@ namespace pellevel
                         Response = response.ToString();
                         return;
                     });
+                    if (Response != "success")
+                    {
+                        break;
+                    }
                 }
                 if (Response == "success")
                 {
@@ -390,12 +412,21 @@ namespace pellevel
                     // Descr[0] holds the chat array and Descr[1] a QuickSell array. Its first
                     // entry replaces qs, so amount and price follow server-side changes.
                     string[] Descr = Response.ToString().Split(new char[] { '%' }, 2);
-                    qs = JsonConvert.DeserializeObject<QuickSell[]>(Descr[1])[0];
+                    Chat[] chats = new Chat[0];
+                    try
+                    {
+                        qs = JsonConvert.DeserializeObject<QuickSell[]>(Descr[1])[0];
+                        chats = JsonConvert.DeserializeObject<Chat[]>(Descr[0]) ?? chats;
+                    }
+                    catch (Exception)
+                    {
+                        // An empty or unreadable reply changes nothing, and the next poll tries
+                        // again.
+                    }
                     tblGold.Text = qs.amount.ToString("N0");
                     tblPrice.Text = Convert.ToInt32(qs.price).ToString("N0");
                     tbxChat.Visibility = Visibility.Visible;
                     btnSend.Visibility = Visibility.Visible;
-                    Chat[] chats = JsonConvert.DeserializeObject<Chat[]>(Descr[0]);
                     foreach (var item in chats)
                     {
                         if (GotChats.Contains(item.id))

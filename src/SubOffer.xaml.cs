@@ -75,30 +75,39 @@ namespace pellevel
             string Response = "0";
             await Task.Run(() =>
             {
-                string url = Misc.host + "/non-wordpress/App/SendMessage.php";
-                WebClient wc = new WebClient();
-                wc.QueryString.Add("token", Credentials._token);
-                wc.QueryString.Add("message", message);
-                wc.QueryString.Add("isOffer", "1");
-                wc.QueryString.Add("subid", subid.ToString());
-                byte[] app = wc.UploadValues(url, "POST", wc.QueryString);
-                string ppResult = Encoding.UTF8.GetString(app);
-                Response = ppResult.ToString();
+                try
+                {
+                    string url = Misc.host + "/non-wordpress/App/SendMessage.php";
+                    WebClient wc = new WebClient();
+                    wc.QueryString.Add("token", Credentials._token);
+                    wc.QueryString.Add("message", message);
+                    wc.QueryString.Add("isOffer", "1");
+                    wc.QueryString.Add("subid", subid.ToString());
+                    byte[] app = wc.UploadValues(url, "POST", wc.QueryString);
+                    string ppResult = Encoding.UTF8.GetString(app);
+                    Response = ppResult.ToString();
+                }
+                catch (Exception)
+                {
+                    // A failed send keeps Response "0".
+                }
                 return;
             });
-            // The reply is the new message id. "0" leaves the message without the "Sent" status.
-            if (Response != "0")
+            // The reply is the new message id. "0", or a reply that is not a number, leaves the
+            // message without the "Sent" status.
+            int id;
+            if (int.TryParse(Response, out id) && id != 0)
             {
                 chatMessage.tblMessageStatus.Text = "Sent";
             }
-            chatMessage.id = Convert.ToInt32(Response);
+            chatMessage.id = id;
             if (GotChats == null)
             {
-                GotChats = new int[] { Convert.ToInt32(Response) };
+                GotChats = new int[] { id };
             }
             else
             {
-                GotChats = GotChats.Concat(new[] { Convert.ToInt32(Response) }).ToArray();
+                GotChats = GotChats.Concat(new[] { id }).ToArray();
             }
             dispatcherTimer.Start();
         }
@@ -128,13 +137,23 @@ namespace pellevel
                     dispatcherTimer.Stop();
                     dispatcherTimer2.Tick -= dispatcherTimer_Tick2;
                     dispatcherTimer2.Stop();
-                    string url = Misc.host + "/non-wordpress/App/Cancel_SubOffer.php";
-                    WebClient wc = new WebClient();
-                    wc.QueryString.Add("token", Credentials._token);
-                    // The cancel request uses order.id, while the chat and upload calls use subid.
-                    wc.QueryString.Add("order_id", order.id.ToString());
-                    byte[] app = wc.UploadValues(url, "POST", wc.QueryString);
-                    string ppResult = Encoding.UTF8.GetString(app);
+                    try
+                    {
+                        string url = Misc.host + "/non-wordpress/App/Cancel_SubOffer.php";
+                        WebClient wc = new WebClient();
+                        wc.QueryString.Add("token", Credentials._token);
+                        // The cancel request uses order.id, while the chat and upload calls use
+                        // subid.
+                        wc.QueryString.Add("order_id", order.id.ToString());
+                        byte[] app = wc.UploadValues(url, "POST", wc.QueryString);
+                        string ppResult = Encoding.UTF8.GetString(app);
+                    }
+                    catch (Exception)
+                    {
+                        // The window still closes; the offer stays active on the server, and the
+                        // next load opens it again.
+                        new Error() { tblMessage = { Text = "خطا در برقراری ارتباط!" } }.ShowDialog();
+                    }
                 }
             }
             dispatcherTimer.Tick -= dispatcherTimer_Tick;
@@ -175,8 +194,8 @@ namespace pellevel
             try
             {
                 string Response = "";
-                // Files upload one at a time. Response is overwritten on each pass, so the check
-                // below sees only the reply to the last file.
+                // Files upload one at a time, and the first one that fails stops the rest, so the
+                // check below sees "success" only when every file was stored.
                 foreach (string file in files)
                 {
                     //send file to server
@@ -198,6 +217,10 @@ namespace pellevel
                             return;
                         }
                     });
+                    if (Response != "success")
+                    {
+                        break;
+                    }
                 }
                 if (Response == "success")
                 {
@@ -394,7 +417,15 @@ namespace pellevel
                 {
                     this.tbxChat.Visibility = Visibility.Visible;
                     this.btnSend.Visibility = Visibility.Visible;
-                    Chat[] chats = (JsonConvert.DeserializeObject<Chat[]>(Response));
+                    Chat[] chats = new Chat[] { };
+                    try
+                    {
+                        chats = JsonConvert.DeserializeObject<Chat[]>(Response) ?? chats;
+                    }
+                    catch (JsonException)
+                    {
+                        // An empty or unreadable reply adds nothing, and the next poll tries again.
+                    }
                     foreach (Chat chat in chats)
                     {
                         // GotChats makes repeated polls idempotent, so a message returned on every

@@ -29,7 +29,7 @@ namespace pellevel.TempUI
                 // "Already Taken!" means another seller reserved the order first. Any other reply
                 // is treated as the new sub-offer id and parsed below, so non-numeric text throws
                 // and lands in the catch.
-                if (await Task.FromResult(CreateSubOffer()) == "Already Taken!")
+                if (await Task.Run(() => CreateSubOffer()) == "Already Taken!")
                 {
                     TempUI.Error error = new TempUI.Error() { tblMessage = {  Text = "این آفر توسط شخص دیگری گرفته شده است!"} };
                     error.ShowDialog();
