@@ -112,6 +112,15 @@ namespace pellevel
                 error.ShowDialog();
                 return;
             }
+            // The box holds digits only, so a number that does not fit an int is more than any
+            // order needs.
+            int fill;
+            if (!int.TryParse(tbxFill.Text, out fill))
+            {
+                TempUI.Error error = new TempUI.Error() { tblMessage = { Text = "مقدار وارد شده از مقدار مورد نیاز بیشتر است" } };
+                error.ShowDialog();
+                return;
+            }
 
             // Only a stock with the same region, server and classic flag can block. If no stock
             // matches, this check passes.

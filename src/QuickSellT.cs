@@ -121,8 +121,10 @@ namespace pellevel
                 c.ShowDialog();
                 return;
             }
-            // Input longer than 11 characters is rejected before any parsing.
-            if (tbGold.Text.Length > 11)
+            // Input longer than 11 characters, or that is not a whole number within the int range,
+            // is rejected before any parsing.
+            int gold;
+            if (tbGold.Text.Length > 11 || !int.TryParse(tbGold.Text, out gold))
             {
                 pellevel.TempUI.Error c = new pellevel.TempUI.Error();
                 c.tblMessage.Text = "ورودی های خود را چک کنید!";
@@ -199,6 +201,7 @@ namespace pellevel
                 // The create endpoint's reply body becomes the request id. A reply that is not a
                 // number throws, and the catch below handles it.
                 qs.id = Convert.ToInt32(detail);
+                id.Text = qs.id.ToString();
                 tbStatus.Text = "در انتظار پاسخ پشتیبانی";
                 comboBox_ClassicEU.IsEnabled = false;
                 comboBox_ClassicUS.IsEnabled = false;
@@ -270,9 +273,8 @@ namespace pellevel
         }
         private async Task GetUpload(QuickSell s)
         {
-            // Task.FromResult wraps a value that already exists, so UploadStock runs to completion
-            // on the calling thread before the await.
-            detail = await Task.FromResult<string>(UploadStock(s));
+            // UploadStock runs on the thread pool, so the window stays responsive while it waits.
+            detail = await Task.Run(() => UploadStock(s));
 
         }
 
@@ -341,7 +343,18 @@ namespace pellevel
                 c.ShowDialog();
                 return;
             }
-            // id.Text is written only by SetST.
+            // The amount follows the rules of btnAccept_Click: a whole number, at least 500 and a
+            // multiple of 100 for classic, at least 200000 and a multiple of 100000 for retail.
+            int gold;
+            bool classic = checkBox_IsClassic.IsChecked == true;
+            if (!int.TryParse(tbGold.Text, out gold) || gold < (classic ? 500 : 200000) || gold % (classic ? 100 : 100000) != 0)
+            {
+                pellevel.TempUI.Error c = new pellevel.TempUI.Error();
+                c.tblMessage.Text = "ورودی های خود را چک کنید!";
+                c.ShowDialog();
+                return;
+            }
+            // id.Text is written by SetST and by btnAccept_Click.
             qs.id = Convert.ToInt32(id.Text);
             qs.amount = Convert.ToInt32(tbGold.Text);
             qs.is_classic = checkBox_IsClassic.IsChecked == true ? "1" : "0";
@@ -388,7 +401,7 @@ namespace pellevel
         }
         private async Task GetUploadU(QuickSell s)
         {
-            detail = await Task.FromResult<string>(UploadStockU(s));
+            detail = await Task.Run(() => UploadStockU(s));
 
         }
 
@@ -483,7 +496,7 @@ namespace pellevel
         }
         private async Task DeleteStock(QuickSell s)
         {
-            detail = await Task.FromResult<string>(DeleteReq(s));
+            detail = await Task.Run(() => DeleteReq(s));
 
         }
 
@@ -629,7 +642,8 @@ namespace pellevel
 
         private void tbGold_SelectionChanged(object sender, RoutedEventArgs e)
         {
-            if (tbStatus.Text != "در حال ایجاد" && tbStatus.Text != "غیر فعال")
+            // A row locked by SetST keeps its buttons when the caret moves in its read-only box.
+            if (!tbGold.IsReadOnly && tbStatus.Text != "در حال ایجاد" && tbStatus.Text != "غیر فعال")
             {
                 btnUpdate.Visibility = Visibility.Visible;
                 btnDelete.Visibility = Visibility.Collapsed;

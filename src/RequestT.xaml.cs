@@ -197,7 +197,7 @@ namespace pellevel
         private async void btnAccept_Click(object sender, RoutedEventArgs e)
         {
             // A combo box still showing its XAML default Text counts as no type chosen.
-            if (comboBox_type.Text == "نوع درخواست" || tbxReq.Text == "متن درخواست" || tbxReq.Text == "")
+            if (comboBox_type.Text == "نوع درخواست" || tbxReq.Text == "متن درخواست خود را اینجا بنویسید\n (برای مثال: 4 تا گیم تایم اروپا برای فروش)" || tbxReq.Text == "")
             {
                 TempUI.Error temp = new TempUI.Error();
                 temp.tblMessage.Text = "ورودی های خود را چک کنید!";
@@ -233,6 +233,8 @@ namespace pellevel
                         // A non-numeric reply makes Convert.ToInt32 throw. That lands in the
                         // catch, which restores both buttons.
                         request.id = Convert.ToInt32(response);
+                        // The card now stands for a stored request, so cancel deletes it there.
+                        request.req = req;
                         elpStep1.Fill = Brushes.Green;
                         ttFirst.Content = "ارسال شده";
                         elpStep2.Fill = Brushes.DarkOrange;
@@ -254,6 +256,8 @@ namespace pellevel
                         TempUI.Error temp = new TempUI.Error();
                         temp.tblMessage.Text = "خطا! لطفا با پشتیبانی تماس بگیرید";
                         temp.ShowDialog();
+                        btnAccept.Visibility = Visibility.Visible;
+                        btnCancel.Visibility = Visibility.Visible;
                     }
                 }
                 catch (Exception)
@@ -336,6 +340,7 @@ namespace pellevel
                         TempUI.Error temp = new TempUI.Error();
                         temp.tblMessage.Text = "خطا در برقراری ارتباط با سرور";
                         temp.ShowDialog();
+                        btnCancel.Visibility = Visibility.Visible;
                     }
                 }
                 else
@@ -370,6 +375,7 @@ namespace pellevel
                             TempUI.Error temp = new TempUI.Error();
                             temp.tblMessage.Text = "خطا در برقراری ارتباط با سرور";
                             temp.ShowDialog();
+                            btnCancel.Visibility = Visibility.Visible;
                         }
                     }
                 }
@@ -417,6 +423,8 @@ namespace pellevel
                     TempUI.Error temp = new TempUI.Error();
                     temp.tblMessage.Text = "خطا! لطفا با پشتیبانی تماس بگیرید";
                     temp.ShowDialog();
+                    btnUpdate.Visibility = Visibility.Visible;
+                    btnCancel.Visibility = Visibility.Visible;
                 }
             }
             catch (Exception)

@@ -59,7 +59,13 @@ namespace pellevel
                 comboBox_ClassicUS.Visibility = Visibility.Hidden;
             }
 
-
+            // As in checkBox_IsClassic_Unchecked, a saved row goes into edit mode.
+            if (tbStatus.Text != "در حال ایجاد" && tbStatus.Text != "غیر فعال")
+            {
+                btnUpdate.Visibility = Visibility.Visible;
+                btnDelete.Visibility = Visibility.Hidden;
+                btnCancel.Visibility = Visibility.Visible;
+            }
         }
 
         private void checkBox_IsClassic_Unchecked(object sender, RoutedEventArgs e)
@@ -137,8 +143,14 @@ namespace pellevel
 
 
             // Text is cut to digits by tbGold_TextChanged_1, so this parses a non-negative number.
-            // Anything above 2,147,483,647 throws OverflowException.
-            stock.gold = Convert.ToInt32(tbGold.Text);
+            // Anything above 2,147,483,647 does not fit and is refused.
+            int gold;
+            if (!int.TryParse(tbGold.Text, out gold))
+            {
+                new pellevel.TempUI.Error() { tblMessage = { Text = "ورودی های خود را چک کنید!" } }.ShowDialog();
+                return;
+            }
+            stock.gold = gold;
             // Server format: "1" or "0" for classic, and "EU" or "US" for region. Any region label
             // other than the Europe one maps to "US".
             stock.is_classic = (checkBox_IsClassic.IsChecked == true) ? "1" : "0";
@@ -222,10 +234,9 @@ namespace pellevel
         }
         private async Task GetUpload(Stock s)
         {
-            // Task.FromResult wraps a value that is already computed, so the request runs to
-            // completion on the calling thread before the await resumes. The same holds for
-            // GetUploadU and DeleteStock.
-            detail = await Task.FromResult(UploadStock(s));
+            // The request runs on the thread pool, so the window stays responsive while it waits.
+            // The same holds for GetUploadU and DeleteStock.
+            detail = await Task.Run(() => UploadStock(s));
         }
         #endregion
 
@@ -291,6 +302,13 @@ namespace pellevel
                 return;
             }
             else if (checkBox_IsClassic.IsChecked == false && comboBox_RetailEU.Text == "ریلم خود را انتخاب نمایید")
+            {
+                new pellevel.TempUI.Error() { tblMessage = { Text = "ورودی های خود را چک کنید!" } }.ShowDialog();
+                return;
+            }
+            // The realm list of the chosen region and type must have a realm, and the gold must fit
+            // an int.
+            else if (SelectedRealm() == "" || !int.TryParse(tbGold.Text, out int gold))
             {
                 new pellevel.TempUI.Error() { tblMessage = { Text = "ورودی های خود را چک کنید!" } }.ShowDialog();
                 return;
@@ -371,7 +389,7 @@ namespace pellevel
         }
         private async Task GetUploadU(Stock s)
         {
-            detail = await Task.FromResult(UploadStockU(s));
+            detail = await Task.Run(() => UploadStockU(s));
         }
         #endregion
 
@@ -474,7 +492,7 @@ namespace pellevel
         }
         private async Task DeleteStock(Stock s)
         {
-            detail = await Task.FromResult(DeleteReq(s));
+            detail = await Task.Run(() => DeleteReq(s));
         }
         #endregion
 
