@@ -195,7 +195,7 @@ namespace pellevel
                                         is_classic = order.is_classic,
                                         method = order.method
                                     },
-                amount = Convert.ToInt32(tbxFill.Text),
+                amount = fill,
                 tblMessage = { Text = " آیا برای منتقل کردن "  + tbxFill.Text + " گلد به ازای " + (Convert.ToInt32(tbxFill.Text) * order.ppu).ToString() + " تومان در سرور" +order.region + " " + order.server + " آماده اید؟"}
             };
             subOfferAccept.ShowDialog();

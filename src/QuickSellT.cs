@@ -165,7 +165,7 @@ namespace pellevel
             }
             // qs is filled before the duplicate scan because the scan compares this control's own
             // qs with the other rows.
-            qs.amount = Convert.ToInt32(tbGold.Text);
+            qs.amount = gold;
             // The flag is stored as the string "1" or "0". SetST and btnCancel_Click compare
             // against "1" when reading it back.
             qs.is_classic = checkBox_IsClassic.IsChecked == true ? "1" : "0";
@@ -356,7 +356,7 @@ namespace pellevel
             }
             // id.Text is written by SetST and by btnAccept_Click.
             qs.id = Convert.ToInt32(id.Text);
-            qs.amount = Convert.ToInt32(tbGold.Text);
+            qs.amount = gold;
             qs.is_classic = checkBox_IsClassic.IsChecked == true ? "1" : "0";
             qs.region = comboBox_Region.Text == "اروپا" ? "EU" : "US";
             qs.server = SelectedRealm();

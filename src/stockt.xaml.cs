@@ -296,6 +296,7 @@ namespace pellevel
                 return;
             }
 
+            int gold;
             if (checkBox_IsClassic.IsChecked == true && comboBox_ClassicEU.Text == "ریلم خود را انتخاب نمایید")
             {
                 new pellevel.TempUI.Error() { tblMessage = { Text = "ورودی های خود را چک کنید!" } }.ShowDialog();
@@ -308,7 +309,7 @@ namespace pellevel
             }
             // The realm list of the chosen region and type must have a realm, and the gold must fit
             // an int.
-            else if (SelectedRealm() == "" || !int.TryParse(tbGold.Text, out int gold))
+            else if (SelectedRealm() == "" || !int.TryParse(tbGold.Text, out gold))
             {
                 new pellevel.TempUI.Error() { tblMessage = { Text = "ورودی های خود را چک کنید!" } }.ShowDialog();
                 return;
@@ -320,7 +321,7 @@ namespace pellevel
             // The id is read from the hidden id TextBlock, which SetST fills from the loaded
             // listing and btnAccept_Click from the new one.
             s.id = Convert.ToInt32(id.Text);
-            s.gold = Convert.ToInt32(tbGold.Text);
+            s.gold = gold;
             s.is_classic = (checkBox_IsClassic.IsChecked == true) ? "1" : "0";
             s.region = (comboBox_Region.Text == "اروپا") ? "EU" : "US";
             s.server = SelectedRealm();
