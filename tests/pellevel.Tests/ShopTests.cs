@@ -20,16 +20,22 @@ namespace pellevel.Tests
 
         public ShopTests()
         {
-            TcpListener free = new TcpListener(IPAddress.Loopback, 0);
-            free.Start();
-            int port = ((IPEndPoint)free.LocalEndpoint).Port;
-            free.Stop();
+            int port = FreePort();
             Directory.CreateDirectory(dir);
             server = new ShopServer(port, Path.Combine(dir, "state.json"));
             server.Start();
             Misc.host = "http://localhost:" + port;
             Credentials.mail = false;
             Misc.user = new User();
+        }
+
+        private static int FreePort()
+        {
+            TcpListener free = new TcpListener(IPAddress.Loopback, 0);
+            free.Start();
+            int port = ((IPEndPoint)free.LocalEndpoint).Port;
+            free.Stop();
+            return port;
         }
 
         public void Dispose()
@@ -51,10 +57,7 @@ namespace pellevel.Tests
         /// </summary>
         private static string UrlOf(Action call)
         {
-            TcpListener free = new TcpListener(IPAddress.Loopback, 0);
-            free.Start();
-            string host = "http://localhost:" + ((IPEndPoint)free.LocalEndpoint).Port;
-            free.Stop();
+            string host = "http://localhost:" + FreePort();
             HttpListener listener = new HttpListener();
             listener.Prefixes.Add(host + "/");
             listener.Start();
