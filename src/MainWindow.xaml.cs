@@ -132,9 +132,9 @@ namespace pellevel
             if (Tg_Btn.IsChecked == true)
             {
                 tt_Buy.Visibility = Visibility.Hidden;
-                tt_contacts.Visibility = Visibility.Hidden;
-                tt_messages.Visibility = Visibility.Hidden;
-                tt_maps.Visibility = Visibility.Hidden;
+                tt_Offers.Visibility = Visibility.Hidden;
+                tt_Stocks.Visibility = Visibility.Hidden;
+                tt_QuickSell.Visibility = Visibility.Hidden;
                 tt_settings.Visibility = Visibility.Hidden;
                 tt_GameTime.Visibility = Visibility.Hidden;
                 tt_Delivery.Visibility = Visibility.Hidden;
@@ -142,9 +142,9 @@ namespace pellevel
             else
             {
                 tt_Buy.Visibility = Visibility.Visible;
-                tt_contacts.Visibility = Visibility.Visible;
-                tt_messages.Visibility = Visibility.Visible;
-                tt_maps.Visibility = Visibility.Visible;
+                tt_Offers.Visibility = Visibility.Visible;
+                tt_Stocks.Visibility = Visibility.Visible;
+                tt_QuickSell.Visibility = Visibility.Visible;
                 tt_settings.Visibility = Visibility.Visible;
                 tt_GameTime.Visibility = Visibility.Visible;
                 tt_Delivery.Visibility = Visibility.Visible;
@@ -230,7 +230,7 @@ namespace pellevel
             }
         }
 
-        private void BtnHome_MouseUp(object sender, MouseButtonEventArgs e)
+        private void BtnBuy_MouseUp(object sender, MouseButtonEventArgs e)
         {
             BackColorRet();
             pItem = "Buy";
@@ -304,7 +304,7 @@ namespace pellevel
             WalletGrid.Visibility = Visibility.Visible;
         }
 
-        private void BtnWallet_MouseUp_1(object sender, MouseButtonEventArgs e)
+        private void BtnUser_MouseUp(object sender, MouseButtonEventArgs e)
         {
             BackColorRet();
             pItem = "user";
@@ -321,10 +321,9 @@ namespace pellevel
             values.Add("loginPass", Credentials.password);
             byte[] responseArray = webClient.UploadValues(URL, "POST", values);
             string responseStr = System.Text.Encoding.ASCII.GetString(responseArray);
-            String[] session = responseStr.ToString().Split(new char[] { '&' }, 2);
             // Every character except digits and dots is dropped. For example, "ok&12,345.5"
             // becomes "12345.5". The response is decoded as ASCII.
-            return System.Text.RegularExpressions.Regex.Replace(responseStr.ToString(), "[^.0-9]", "");
+            return System.Text.RegularExpressions.Regex.Replace(responseStr, "[^.0-9]", "");
         }
 
         private async Task CheckData()
@@ -385,15 +384,13 @@ namespace pellevel
                             {
                                 if (Misc.user.is_on == 1)
                                 {
-                                    BitmapImage Alert = new BitmapImage(new Uri("/Assets/Active.png", UriKind.Relative));
                                     img_Alert.Opacity = 1;
-                                    img_Alert.Source = Alert;
+                                    img_Alert.Source = new BitmapImage(new Uri("/Assets/Active.png", UriKind.Relative));
                                     tt_Alert.Content = "پشتیبانی آنلاین است";
                                 }
                                 else
                                 {
-                                    BitmapImage Check = new BitmapImage(new Uri("/Assets/Gray.png", UriKind.Relative));
-                                    img_Alert.Source = Check;
+                                    img_Alert.Source = new BitmapImage(new Uri("/Assets/Gray.png", UriKind.Relative));
                                     img_Alert.Opacity = 0.55;
                                     tt_Alert.Content = "پشتیبانی آفلاین است";
                                 }
@@ -419,7 +416,7 @@ namespace pellevel
                             tblNews.Text = Misc._news;
                             // {0:n0} groups digits by the current culture and shows no decimals.
                             // For example, 1234567 shows as "1,234,567".
-                            tbWallet.Text = String.Format("{0:n0}",(Convert.ToInt32(Misc.user.balance)));
+                            tbWallet.Text = String.Format("{0:n0}", Convert.ToInt32(Misc.user.balance));
 
                             await Task.Run(() => Misc.GetPrices());
 
@@ -493,22 +490,22 @@ namespace pellevel
                                     // active entry is handled in turn.
                                     if(qs.status == "Active")
                                     {
-                                        Quick suboffer = new Quick();
-                                        suboffer.qs.amount = qs.amount;
-                                        suboffer.qs.character_name = qs.character_name;
-                                        suboffer.qs.date = qs.date;
-                                        suboffer.qs.faction = qs.faction;
-                                        suboffer.qs.id = qs.id;
-                                        suboffer.qs.is_classic = qs.is_classic;
-                                        suboffer.qs.method = qs.method;
-                                        suboffer.qs.price = qs.price;
-                                        suboffer.qs.region = qs.region;
-                                        suboffer.qs.server = qs.server;
-                                        suboffer.qs.status = qs.status;
-                                        suboffer.qs.user = qs.user;
-                                        suboffer.tblTime.Text = "--:--";
-                                        suboffer.SetSubOffer();
-                                        suboffer.ShowDialog();
+                                        Quick quick = new Quick();
+                                        quick.qs.amount = qs.amount;
+                                        quick.qs.character_name = qs.character_name;
+                                        quick.qs.date = qs.date;
+                                        quick.qs.faction = qs.faction;
+                                        quick.qs.id = qs.id;
+                                        quick.qs.is_classic = qs.is_classic;
+                                        quick.qs.method = qs.method;
+                                        quick.qs.price = qs.price;
+                                        quick.qs.region = qs.region;
+                                        quick.qs.server = qs.server;
+                                        quick.qs.status = qs.status;
+                                        quick.qs.user = qs.user;
+                                        quick.tblTime.Text = "--:--";
+                                        quick.SetQuickSell();
+                                        quick.ShowDialog();
                                     }
                                     else
                                     {
@@ -720,9 +717,9 @@ namespace pellevel
             // status.
             if(spQuick.Children.Count > 1)
             {
-                Error er1 = new Error();
-                er1.tblMessage.Text = "لطفا درخواست های قبلی را حذف نموده یا منتظر نتیجه آن باشید!";
-                er1.ShowDialog();
+                Error er = new Error();
+                er.tblMessage.Text = "لطفا درخواست های قبلی را حذف نموده یا منتظر نتیجه آن باشید!";
+                er.ShowDialog();
                 return;
             }
             QuickSellT st = new QuickSellT();
@@ -750,8 +747,8 @@ namespace pellevel
                 er.ShowDialog();
                 return;
             }
-            WithdrawUI WIT = new WithdrawUI();
-            WIT.ShowDialog();
+            WithdrawUI withdrawUI = new WithdrawUI();
+            withdrawUI.ShowDialog();
         }
 
         private void BtnDelivery_MouseUp(object sender, MouseButtonEventArgs e)
@@ -872,18 +869,18 @@ namespace pellevel
             {
                 if(obj is OfferT)
                 {
-                    bool near = true;
+                    bool gone = true;
                     foreach (Order order in Misc._orders)
                     {
                         if ((obj as OfferT).order.id == order.id)
                         {
-                            near = false;
+                            gone = false;
                             break;
                         }
                     }
-                    if (near)
+                    if (gone)
                     {
-                        toRemove.Add((obj as OfferT));
+                        toRemove.Add(obj as OfferT);
                     }
                 }
             }
@@ -914,7 +911,7 @@ namespace pellevel
             {
                 foreach (object obj in spQuick.Children)
                 {
-                    if (obj is QuickSellT && (obj as QuickSellT).qs.id == qs.id) // id check //
+                    if (obj is QuickSellT && (obj as QuickSellT).qs.id == qs.id)
                     {
                         if ((obj as QuickSellT).qs.status == qs.status)
                         {
@@ -984,7 +981,7 @@ namespace pellevel
 
             // The status is captured before the refresh so that the move from 0 to 1 can be seen.
             // That lets the verification pop-up fire once, on the tick where it happens.
-            int statustemp = Misc.user.status;
+            int previousStatus = Misc.user.status;
             try
             {
                 await Task.Run(() => Misc.user.GetUser());
@@ -1011,7 +1008,7 @@ namespace pellevel
                 er.ShowDialog();
                 Application.Current.Shutdown();
             }
-            if (Misc.user.status == 1 && statustemp == 0)
+            if (Misc.user.status == 1 && previousStatus == 0)
             {
                 PopUp pop = new PopUp();
                 pop.tbltitle.Text = "PelleVel";
@@ -1025,20 +1022,18 @@ namespace pellevel
             // last state.
             if (Misc.user.is_on == 1 && Misc.user.status == 1)
             {
-                BitmapImage Alert = new BitmapImage(new Uri("/Assets/Active.png", UriKind.Relative));
                 img_Alert.Opacity = 1;
-                img_Alert.Source = Alert;
+                img_Alert.Source = new BitmapImage(new Uri("/Assets/Active.png", UriKind.Relative));
                 tt_Alert.Content = "پشتیبانی آنلاین است";
             }
             else if(Misc.user.is_on == 0 && Misc.user.status == 1)
             {
-                BitmapImage Check = new BitmapImage(new Uri("/Assets/Gray.png", UriKind.Relative));
-                img_Alert.Source = Check;
+                img_Alert.Source = new BitmapImage(new Uri("/Assets/Gray.png", UriKind.Relative));
                 img_Alert.Opacity = 0.55;
                 tt_Alert.Content = "پشتیبانی آفلاین است";
             }
 
-            tbWallet.Text = String.Format("{0:n0}", (Convert.ToInt32(Misc.user.balance)));
+            tbWallet.Text = String.Format("{0:n0}", Convert.ToInt32(Misc.user.balance));
             tbRank.Text = ((Misc.user.t_done - Misc.user.t_failed) / 1000 + 1).ToString();
 
 
@@ -1418,14 +1413,12 @@ namespace pellevel
         {
             // The wallet icon switches to its hover image on enter, and MouseLeave restores the
             // original.
-            BitmapImage BtnPic = new BitmapImage(new Uri("/Assets/15.png", UriKind.Relative));
-            img_wallet.Source = BtnPic;
+            img_wallet.Source = new BitmapImage(new Uri("/Assets/15.png", UriKind.Relative));
         }
 
         private void BtnWallet_MouseLeave(object sender, MouseEventArgs e)
         {
-            BitmapImage BtnPic = new BitmapImage(new Uri("/Assets/14.png", UriKind.Relative));
-            img_wallet.Source = BtnPic;
+            img_wallet.Source = new BitmapImage(new Uri("/Assets/14.png", UriKind.Relative));
         }
         #endregion
     }

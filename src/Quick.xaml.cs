@@ -33,11 +33,11 @@ namespace pellevel
         private bool isDone = false;
         private bool isTimerOn = false;
         /// <summary>
-        /// dispatcherTimer polls chat and offer status every 5 seconds, and dispatcherTimer2 drives
+        /// pollTimer polls chat and offer status every 5 seconds, and countdownTimer drives
         /// the one-second countdown.
         /// </summary>
-        private DispatcherTimer dispatcherTimer = new DispatcherTimer();
-        private DispatcherTimer dispatcherTimer2 = new DispatcherTimer();
+        private DispatcherTimer pollTimer = new DispatcherTimer();
+        private DispatcherTimer countdownTimer = new DispatcherTimer();
         public QuickSell qs = new QuickSell();
         /// <summary>
         /// Ids of messages already shown. Polled messages with these ids are skipped, so the user's
@@ -56,7 +56,7 @@ namespace pellevel
             Misc.timer = false;
         }
 
-        private async void Image_MouseUp(object sender, MouseButtonEventArgs e)
+        private async void btnSend_MouseUp(object sender, MouseButtonEventArgs e)
         {
             if (tbxChat.Text == "")
             {
@@ -69,9 +69,9 @@ namespace pellevel
         {
             // No new poll starts during sending. The timer restarts only after the new message id
             // is recorded.
-            if (dispatcherTimer.IsEnabled)
+            if (pollTimer.IsEnabled)
             {
-                dispatcherTimer.Stop();
+                pollTimer.Stop();
             }
             pellevel.TempUI.ChatMessage message = new pellevel.TempUI.ChatMessage();
             message.tbxMessage.Text = tbxChat.Text;
@@ -96,8 +96,7 @@ namespace pellevel
                     client.QueryString.Add("isOffer", "0");
                     client.QueryString.Add("subid", qs.id.ToString());
                     byte[] result = client.UploadValues(url, "POST", client.QueryString);
-                    string response = Encoding.UTF8.GetString(result);
-                    Response = response.ToString();
+                    Response = Encoding.UTF8.GetString(result);
                 }
                 catch (Exception)
                 {
@@ -123,9 +122,9 @@ namespace pellevel
                 // Recording the id stops the next poll from adding this message again.
                 GotChats = GotChats.Concat(new[] { id }).ToArray();
             }
-            if (!dispatcherTimer.IsEnabled)
+            if (!pollTimer.IsEnabled)
             {
-                dispatcherTimer.Start();
+                pollTimer.Start();
             }
         }
 
@@ -150,10 +149,10 @@ namespace pellevel
                 }
                 else
                 {
-                    dispatcherTimer.Tick -= dispatcherTimer_Tick;
-                    dispatcherTimer.Stop();
-                    dispatcherTimer2.Tick -= dispatcherTimer_Tick2;
-                    dispatcherTimer2.Stop();
+                    pollTimer.Tick -= pollTimer_Tick;
+                    pollTimer.Stop();
+                    countdownTimer.Tick -= countdownTimer_Tick;
+                    countdownTimer.Stop();
                     try
                     {
                         string url = Misc.host + "/non-wordpress/App/ChangeQuickSellStatus.php";
@@ -161,8 +160,7 @@ namespace pellevel
                         client.QueryString.Add("token", Credentials._token);
                         client.QueryString.Add("id", qs.id.ToString());
                         client.QueryString.Add("status", "Canceled");
-                        byte[] result = client.UploadValues(url, "POST", client.QueryString);
-                        string response = Encoding.UTF8.GetString(result);
+                        client.UploadValues(url, "POST", client.QueryString);
                     }
                     catch (Exception)
                     {
@@ -174,10 +172,10 @@ namespace pellevel
             }
             // Runs on every close path, so a pending tick cannot reach a closed window. It also
             // restores Misc.timer.
-            dispatcherTimer.Tick -= dispatcherTimer_Tick;
-            dispatcherTimer.Stop();
-            dispatcherTimer2.Tick -= dispatcherTimer_Tick2;
-            dispatcherTimer2.Stop();
+            pollTimer.Tick -= pollTimer_Tick;
+            pollTimer.Stop();
+            countdownTimer.Tick -= countdownTimer_Tick;
+            countdownTimer.Stop();
             Misc.timer = true;
         }
 
@@ -217,14 +215,13 @@ namespace pellevel
                 {
                     await Task.Run(() =>
                     {
-                        System.Collections.Specialized.NameValueCollection Param = new System.Collections.Specialized.NameValueCollection();
-                        Param.Add("token", Credentials._token);
-                        Param.Add("subid", qs.id.ToString());
+                        System.Collections.Specialized.NameValueCollection values = new System.Collections.Specialized.NameValueCollection();
+                        values.Add("token", Credentials._token);
+                        values.Add("subid", qs.id.ToString());
                         string url = Misc.host + "/non-wordpress/App/UploadFileQ.php";
-                        WebClient client = new WebClient { QueryString = Param };
+                        WebClient client = new WebClient { QueryString = values };
                         byte[] result = client.UploadFile(url, item);
-                        string response = Encoding.UTF8.GetString(result);
-                        Response = response.ToString();
+                        Response = Encoding.UTF8.GetString(result);
                         return;
                     });
                     if (Response != "success")
@@ -242,14 +239,13 @@ namespace pellevel
                     client.QueryString.Add("status", "Check");
                     byte[] result = client.UploadValues(url, "POST", client.QueryString);
                     string response = Encoding.UTF8.GetString(result);
-                    if (response.ToString() == "1")
+                    if (response == "1")
                     {
-                        var action = new BitmapImage(new Uri("/Assets/Success.png", UriKind.Relative));
                         pellevel.TempUI.Error error = new Error();
-                        error.img.Source = action;
+                        error.img.Source = new BitmapImage(new Uri("/Assets/Success.png", UriKind.Relative));
                         error.tblMessage.Text = "فروش شما ثبت گردید و در وضعیت بررسی توسط کارشناس قرار گرفت و ممکن است تا چند ساعت طول بکشد.";
 
-                        dispatcherTimer.Stop();
+                        pollTimer.Stop();
                         // Hidden first so that only the result dialog is visible.
                         Hide();
                         // Set before Close so that Window_Closing skips the cancel prompt and
@@ -273,7 +269,7 @@ namespace pellevel
                 }
 
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 new Error { tblMessage = { Text = "خطا در برقراری ارتباط!" } }.ShowDialog();
                 tblWait.Visibility = Visibility.Hidden;
@@ -309,7 +305,7 @@ namespace pellevel
             }
         }
 
-        public void SetSubOffer()
+        public void SetQuickSell()
         {
             if (qs.character_name != null)
             {
@@ -327,18 +323,18 @@ namespace pellevel
             tblServer.Text = qs.region + " - " + qs.server + " - " + qs.faction;
             tblMethod.Text = qs.method;
             // The IsEnabled guard attaches the poll handler only while polling is stopped.
-            if (!dispatcherTimer.IsEnabled)
+            if (!pollTimer.IsEnabled)
             {
-                dispatcherTimer.Tick += dispatcherTimer_Tick;
-                dispatcherTimer.Interval = new TimeSpan(0, 0, 5);
-                dispatcherTimer.Start();
+                pollTimer.Tick += pollTimer_Tick;
+                pollTimer.Interval = new TimeSpan(0, 0, 5);
+                pollTimer.Start();
             }
             // The countdown starts only when tblTime no longer shows its placeholder.
             if (tblTime.Text != "--:--")
             {
-                dispatcherTimer2.Tick += dispatcherTimer_Tick2;
-                dispatcherTimer2.Interval = new TimeSpan(0, 0, 1);
-                dispatcherTimer2.Start();
+                countdownTimer.Tick += countdownTimer_Tick;
+                countdownTimer.Interval = new TimeSpan(0, 0, 1);
+                countdownTimer.Start();
             }
         }
 
@@ -352,9 +348,9 @@ namespace pellevel
         /// offer joined by '%'. The timer is stopped first and restarted only after a chat or error
         /// reply, so polls never overlap and the two final outcomes leave it stopped.
         /// </summary>
-        async void dispatcherTimer_Tick(object sender, EventArgs e)
+        async void pollTimer_Tick(object sender, EventArgs e)
         {
-            dispatcherTimer.Stop();
+            pollTimer.Stop();
             string Response = "";
             bool success = false;
 
@@ -369,11 +365,10 @@ namespace pellevel
                     client.QueryString.Add("token", Credentials._token);
                     client.QueryString.Add("order_id", qs.id.ToString());
                     byte[] result = client.UploadValues(url, "POST", client.QueryString);
-                    string response = Encoding.UTF8.GetString(result);
-                    Response = response.ToString();
+                    Response = Encoding.UTF8.GetString(result);
                     success = true;
                 }
-                catch (Exception ex)
+                catch (Exception)
                 {
                     success = false;
                     return;
@@ -385,38 +380,37 @@ namespace pellevel
             {
                 if (Response == "1")
                 {
-                    var action = new BitmapImage(new Uri("/Assets/Success.png", UriKind.Relative));
                     pellevel.TempUI.Error error = new Error();
-                    error.img.Source = action;
+                    error.img.Source = new BitmapImage(new Uri("/Assets/Success.png", UriKind.Relative));
                     error.tblMessage.Text = "انتقال گلد توسط تیم پشتیبانی تایید شد.";
                     Hide();
-                    dispatcherTimer.Stop();
+                    pollTimer.Stop();
                     isDone = true;
                     error.ShowDialog();
                     Close();
                 }
                 else if (Response == "-1")
                 {
-                    dispatcherTimer.Stop();
-                    dispatcherTimer.Tick -= dispatcherTimer_Tick;
+                    pollTimer.Stop();
+                    pollTimer.Tick -= pollTimer_Tick;
                     pellevel.TempUI.Error error = new Error();
                     error.tblMessage.Text = "متاسفانه شما موفق به انجام این آفر نشدید!";
                     Hide();
-                    dispatcherTimer.Stop();
+                    pollTimer.Stop();
                     isDone = true;
                     error.ShowDialog();
                     Close();
                 }
                 else
                 {
-                    // Descr[0] holds the chat array and Descr[1] a QuickSell array. Its first
+                    // parts[0] holds the chat array and parts[1] a QuickSell array. Its first
                     // entry replaces qs, so amount and price follow server-side changes.
-                    string[] Descr = Response.ToString().Split(new char[] { '%' }, 2);
+                    string[] parts = Response.Split(new char[] { '%' }, 2);
                     Chat[] chats = new Chat[0];
                     try
                     {
-                        qs = JsonConvert.DeserializeObject<QuickSell[]>(Descr[1])[0];
-                        chats = JsonConvert.DeserializeObject<Chat[]>(Descr[0]) ?? chats;
+                        qs = JsonConvert.DeserializeObject<QuickSell[]>(parts[1])[0];
+                        chats = JsonConvert.DeserializeObject<Chat[]>(parts[0]) ?? chats;
                     }
                     catch (Exception)
                     {
@@ -460,7 +454,7 @@ namespace pellevel
                                         popup.tblNotif.Text = item.message;
                                         popup.Show();
                                     }
-                                    catch (Exception ex)
+                                    catch (Exception)
                                     {
                                         new Error { tblMessage = { Text = "خطا مهم پا پشتیبانی تماس بگیرید!!" } }.ShowDialog();
                                         // Any failure while showing the pop-up ends the whole
@@ -476,7 +470,7 @@ namespace pellevel
                             scvChat.ScrollToVerticalOffset(scvChat.ExtentHeight);
                         }
                     }
-                    dispatcherTimer.Start();
+                    pollTimer.Start();
                     // Cleared only after a full chat reply, so alerts begin from the second
                     // successful poll.
                     firstchat = false;
@@ -486,25 +480,24 @@ namespace pellevel
             {
                 tbxChat.Visibility = Visibility.Hidden;
                 btnSend.Visibility = Visibility.Hidden;
-                dispatcherTimer.Start();
+                pollTimer.Start();
             }
             
         }
 
-        void dispatcherTimer_Tick2(object sender, EventArgs e)
+        void countdownTimer_Tick(object sender, EventArgs e)
         {
             // At zero the countdown stops and shows 00:00. Otherwise it decrements and then shows
             // mm:ss, so 900 becomes 899, shown as 14:59.
             if (remainingTime < 1)
             {
-                dispatcherTimer2.Stop();
+                countdownTimer.Stop();
                 tblTime.Text = "00:00";
                 return;
             }
             remainingTime--;
             TimeSpan time = TimeSpan.FromSeconds(remainingTime);
-            string str = time.ToString(@"mm\:ss");
-            tblTime.Text = str;
+            tblTime.Text = time.ToString(@"mm\:ss");
         }
 
         private bool IsUserVisible(FrameworkElement element, FrameworkElement container)

@@ -732,7 +732,7 @@ namespace pellevel
             q.qs.server = qs.server;
             q.qs.faction = qs.faction;
             q.qs.user = qs.user;
-            q.SetSubOffer();
+            q.SetQuickSell();
             // Stays "0" unless the request completes, so a missing reply takes the error branch.
             string Response = "0";
             try

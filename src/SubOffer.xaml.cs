@@ -24,7 +24,7 @@ namespace pellevel
     public partial class SubOffer : Window
     {
         public Order order = new Order();
-        private DispatcherTimer dispatcherTimer = new DispatcherTimer();
+        private DispatcherTimer pollTimer = new DispatcherTimer();
         public int amount;
         private bool isDone = false;
         /// <summary>
@@ -34,7 +34,7 @@ namespace pellevel
         private int[] GotChats = new int[] { };
         //offer
         private int remainingTime = 900;
-        private DispatcherTimer dispatcherTimer2 = new DispatcherTimer();
+        private DispatcherTimer countdownTimer = new DispatcherTimer();
         private bool firstchat = true;
         public int subid;
         public SubOffer()
@@ -46,7 +46,7 @@ namespace pellevel
             Misc.timer = false;
         }
 
-        private async void Image_MouseUp(object sender, MouseButtonEventArgs e)
+        private async void btnSend_MouseUp(object sender, MouseButtonEventArgs e)
         {
             if (tbxChat.Text == "")
             {
@@ -61,7 +61,7 @@ namespace pellevel
 
             // The poll pauses while a message is sent, so a poll cannot show this message again
             // before its id reaches GotChats.
-            dispatcherTimer.Stop();
+            pollTimer.Stop();
             ChatMessage chatMessage = new ChatMessage();
             chatMessage.tbxMessage.Text = tbxChat.Text;
             chatMessage.tblSender.Text = Misc.user.name;
@@ -83,9 +83,8 @@ namespace pellevel
                     wc.QueryString.Add("message", message);
                     wc.QueryString.Add("isOffer", "1");
                     wc.QueryString.Add("subid", subid.ToString());
-                    byte[] app = wc.UploadValues(url, "POST", wc.QueryString);
-                    string ppResult = Encoding.UTF8.GetString(app);
-                    Response = ppResult.ToString();
+                    byte[] result = wc.UploadValues(url, "POST", wc.QueryString);
+                    Response = Encoding.UTF8.GetString(result);
                 }
                 catch (Exception)
                 {
@@ -109,7 +108,7 @@ namespace pellevel
             {
                 GotChats = GotChats.Concat(new[] { id }).ToArray();
             }
-            dispatcherTimer.Start();
+            pollTimer.Start();
         }
 
         private async Task SendMessage(string message, int id)
@@ -133,10 +132,10 @@ namespace pellevel
                 {
                     // Timers are unhooked before the blocking cancel request, so no poll or
                     // countdown tick runs against a window that is closing.
-                    dispatcherTimer.Tick -= dispatcherTimer_Tick;
-                    dispatcherTimer.Stop();
-                    dispatcherTimer2.Tick -= dispatcherTimer_Tick2;
-                    dispatcherTimer2.Stop();
+                    pollTimer.Tick -= pollTimer_Tick;
+                    pollTimer.Stop();
+                    countdownTimer.Tick -= countdownTimer_Tick;
+                    countdownTimer.Stop();
                     try
                     {
                         string url = Misc.host + "/non-wordpress/App/Cancel_SubOffer.php";
@@ -145,8 +144,7 @@ namespace pellevel
                         // The cancel request uses order.id, while the chat and upload calls use
                         // subid.
                         wc.QueryString.Add("order_id", order.id.ToString());
-                        byte[] app = wc.UploadValues(url, "POST", wc.QueryString);
-                        string ppResult = Encoding.UTF8.GetString(app);
+                        wc.UploadValues(url, "POST", wc.QueryString);
                     }
                     catch (Exception)
                     {
@@ -156,10 +154,10 @@ namespace pellevel
                     }
                 }
             }
-            dispatcherTimer.Tick -= dispatcherTimer_Tick;
-            dispatcherTimer.Stop();
-            dispatcherTimer2.Tick -= dispatcherTimer_Tick2;
-            dispatcherTimer2.Stop();
+            pollTimer.Tick -= pollTimer_Tick;
+            pollTimer.Stop();
+            countdownTimer.Tick -= countdownTimer_Tick;
+            countdownTimer.Stop();
             // Runs on every close that is not cancelled, including the ones after approval or
             // failure.
             Misc.timer = true;
@@ -203,7 +201,6 @@ namespace pellevel
                     {
                         System.Collections.Specialized.NameValueCollection outgoingQueryString = new System.Collections.Specialized.NameValueCollection();
                         {
-                            HttpClient hkp = new HttpClient();
                             outgoingQueryString.Add("token", Credentials._token);
                             outgoingQueryString.Add("subid", subid.ToString());
                             string url = Misc.host + "/non-wordpress/App/UploadFile.php";
@@ -211,9 +208,8 @@ namespace pellevel
                             {
                                 QueryString = outgoingQueryString,
                             };
-                            var app = webClient.UploadFile(url, file);
-                            string ppResult = Encoding.UTF8.GetString(app);
-                            Response = ppResult.ToString();
+                            var result = webClient.UploadFile(url, file);
+                            Response = Encoding.UTF8.GetString(result);
                             return;
                         }
                     });
@@ -233,12 +229,11 @@ namespace pellevel
                     wc.QueryString.Add("region", order.region);
                     wc.QueryString.Add("realm", order.server);
                     wc.QueryString.Add("faction", order.faction);
-                    byte[] app = wc.UploadValues(url, "POST", wc.QueryString);
-                    string ppResult = Encoding.UTF8.GetString(app);
-                    string Responsex = ppResult.ToString();
+                    byte[] result = wc.UploadValues(url, "POST", wc.QueryString);
+                    string statusReply = Encoding.UTF8.GetString(result);
                     // The server may answer "111" or "110", and both count as a successful
                     // submission.
-                    if (Responsex == "111" || Responsex == "110")
+                    if (statusReply == "111" || statusReply == "110")
                     {
                         BitmapImage bitSucc = new BitmapImage(new Uri("/Assets/Success.png", UriKind.Relative));
                         Error error = new Error();
@@ -248,19 +243,19 @@ namespace pellevel
                         // Close so that Window_Closing skips the cancel prompt.
                         this.Hide();
                         isDone = true;
-                        dispatcherTimer.Stop();
+                        pollTimer.Stop();
                         error.ShowDialog();
                         this.Close();
                         return;
                     }
-                    else if (Responsex == "Invalid Request")
+                    else if (statusReply == "Invalid Request")
                     {
                         Error error = new Error();
                         error.tblMessage.Text = "درخواست نا معتبر!";
                         this.Hide();
                         isDone = true;
                         error.ShowDialog();
-                        dispatcherTimer.Stop();
+                        pollTimer.Stop();
                         this.Close();
                         return;
                     }
@@ -341,16 +336,16 @@ namespace pellevel
             tblPrice.Text = (amount * order.ppu).ToString("N0");
             tblServer.Text = order.region + " - " + order.server + " - " + order.faction;
             tblMethod.Text = order.method;
-            dispatcherTimer.Tick += new EventHandler(dispatcherTimer_Tick);
-            dispatcherTimer.Interval = new TimeSpan(0, 0, 5);
-            dispatcherTimer.Start();
+            pollTimer.Tick += new EventHandler(pollTimer_Tick);
+            pollTimer.Interval = new TimeSpan(0, 0, 5);
+            pollTimer.Start();
             // The countdown starts only when the time box does not show "--:--". The default
             // "15:00" starts it.
             if (tblTime.Text != "--:--")
             {
-                dispatcherTimer2.Tick += new EventHandler(dispatcherTimer_Tick2);
-                dispatcherTimer2.Interval = new TimeSpan(0, 0, 1);
-                dispatcherTimer2.Start();
+                countdownTimer.Tick += new EventHandler(countdownTimer_Tick);
+                countdownTimer.Interval = new TimeSpan(0, 0, 1);
+                countdownTimer.Start();
             }
 
 
@@ -359,11 +354,11 @@ namespace pellevel
         /// <summary>
         /// Polls every 5 seconds for chat and for the final result of the sale.
         /// </summary>
-        private async void dispatcherTimer_Tick(object sender, EventArgs e)
+        private async void pollTimer_Tick(object sender, EventArgs e)
         {
             // The timer stops while the request runs, so slow requests never overlap. Each branch
             // below restarts it, except the two that close the window.
-            dispatcherTimer.Stop();
+            pollTimer.Stop();
             //get new messages
             string Response = "";
             bool success = false;
@@ -376,9 +371,8 @@ namespace pellevel
                     wc.QueryString.Add("token", Credentials._token);
                     // The chat is fetched by subid, even though the parameter is named order_id.
                     wc.QueryString.Add("order_id", subid.ToString());
-                    byte[] app = wc.UploadValues(url, "POST", wc.QueryString);
-                    string ppResult = Encoding.UTF8.GetString(app);
-                    Response = ppResult.ToString();
+                    byte[] result = wc.UploadValues(url, "POST", wc.QueryString);
+                    Response = Encoding.UTF8.GetString(result);
                     success = true;
                 }
                 catch (Exception)
@@ -399,7 +393,7 @@ namespace pellevel
                     error.tblMessage.Text = "انتقال گلد توسط تیم پشتیبانی تایید شد.";
                     this.Hide();
                     isDone = true;
-                    dispatcherTimer.Stop();
+                    pollTimer.Stop();
                     error.ShowDialog();
                     this.Close();
                 }
@@ -409,7 +403,7 @@ namespace pellevel
                     error.tblMessage.Text = "متاسفانه شما موفق به انجام این آفر نشدید!";
                     this.Hide();
                     isDone = true;
-                    dispatcherTimer.Stop();
+                    pollTimer.Stop();
                     error.ShowDialog();
                     this.Close();
                 }
@@ -478,7 +472,7 @@ namespace pellevel
                             scvChat.ScrollToVerticalOffset(scvChat.ExtentHeight);
                         }
                     }
-                    dispatcherTimer.Start();
+                    pollTimer.Start();
                     firstchat = false;
                 }
 
@@ -488,11 +482,11 @@ namespace pellevel
                 // After a failed poll, chat input stays hidden until a later poll succeeds.
                 this.tbxChat.Visibility = Visibility.Collapsed;
                 this.btnSend.Visibility = Visibility.Collapsed;
-                dispatcherTimer.Start();
+                pollTimer.Start();
             }
         }
 
-        private void dispatcherTimer_Tick2(object sender, EventArgs e)
+        private void countdownTimer_Tick(object sender, EventArgs e)
         {
             remainingTime--;
             // At zero the countdown stops and shows the finished text. Nothing else in this window
@@ -500,17 +494,15 @@ namespace pellevel
             if (remainingTime < 1)
             {
                 tblTime.Text = "تمام شده";
-                dispatcherTimer2.Stop();
+                countdownTimer.Stop();
                 return;
             }
             TimeSpan time = TimeSpan.FromSeconds(remainingTime);
             // Minutes and seconds only: 125 seconds shows as 02:05.
-            string str = time.ToString(@"mm\:ss");
-            tblTime.Text = str;
+            tblTime.Text = time.ToString(@"mm\:ss");
         }
     }
 
-    // Offer
     public class Token
     {
         public int id { get; set; }
