@@ -39,11 +39,7 @@ namespace pellevel
 
             // UploadValues runs synchronously before Task.FromResult wraps it, so the calling
             // thread blocks until the server answers. A failed request throws here.
-            byte[] result = await Task.FromResult(webClient.UploadValues(url, "POST", values));//get object
-
-            string responsebody = Encoding.UTF8.GetString(result);
-
-            responsebody.ToString();
+            await Task.FromResult(webClient.UploadValues(url, "POST", values));
 
         }
     }

@@ -33,7 +33,7 @@ namespace pellevel
         public static int Login()
         {
             var client = new WebClient();
-            var dataa = Misc.host + "/non-wordpress/App/credentials/Login.php";
+            var url = Misc.host + "/non-wordpress/App/credentials/Login.php";
             // The fields go in the form body alone, so the password stays out of the URL.
             var values = new NameValueCollection();
             values.Add("loginUser", username);
@@ -48,8 +48,8 @@ namespace pellevel
             {
                 values.Add("mail", "0");
             }
-            var data = client.UploadValues(dataa, "POST", values);
-            Response = Encoding.UTF8.GetString(data).ToString();
+            var data = client.UploadValues(url, "POST", values);
+            Response = Encoding.UTF8.GetString(data);
 
             if (Response == "First Login Failed" || Response == "Login Failed" || Response == "First Login Failed\n" || Response == "Login Failed\n")
             {
@@ -98,14 +98,14 @@ namespace pellevel
         public static int Register()
         {
             var client = new WebClient();
-            var dataa = Misc.host + "/non-wordpress/App/credentials/Register2.php";
+            var url = Misc.host + "/non-wordpress/App/credentials/Register2.php";
             var values = new NameValueCollection();
             values.Add("loginUser", username);
             values.Add("loginPass", password);
             values.Add("loginEmail", email);
             values.Add("ssid", DeviceID());
-            var data = client.UploadValues(dataa, "POST", values);
-            Response = Encoding.UTF8.GetString(data).ToString();
+            var data = client.UploadValues(url, "POST", values);
+            Response = Encoding.UTF8.GetString(data);
             if(Response == "Success")
             {
                 loggedIn = true;
@@ -189,13 +189,10 @@ namespace pellevel
         {
             try
             {
-                byte[] b;
-                String decrypted;
-                b = System.Convert.FromBase64String(encrString);
-                decrypted = Encoding.UTF8.GetString(ProtectedData.Unprotect(b, null, DataProtectionScope.CurrentUser));
-                return decrypted;
+                byte[] b = System.Convert.FromBase64String(encrString);
+                return Encoding.UTF8.GetString(ProtectedData.Unprotect(b, null, DataProtectionScope.CurrentUser));
             }
-            catch (FormatException fe)
+            catch (FormatException)
             {
                 return "";
             }
@@ -205,11 +202,10 @@ namespace pellevel
             }
         } //end function DecryptString
 
-        private static string EncryptString(string strEncrypted)
+        private static string EncryptString(string plainText)
         {
-            byte[] b = ProtectedData.Protect(Encoding.UTF8.GetBytes(strEncrypted), null, DataProtectionScope.CurrentUser);
-            string encrypted = System.Convert.ToBase64String(b);
-            return encrypted;
+            byte[] b = ProtectedData.Protect(Encoding.UTF8.GetBytes(plainText), null, DataProtectionScope.CurrentUser);
+            return System.Convert.ToBase64String(b);
         } //end function EncryptString
     }
 }

@@ -147,7 +147,7 @@ namespace pellevel
             Sup.Visibility = Visibility.Hidden;
             Sin.Visibility = Visibility.Visible;
             btnIn.Visibility = Visibility.Collapsed;
-            btnnUp.Visibility = Visibility.Visible;
+            btnUp.Visibility = Visibility.Visible;
         }
 
         private void Button_Click(object sender, RoutedEventArgs e)
@@ -211,9 +211,8 @@ namespace pellevel
                 // log in with the new account.
                 if(Credentials.Register() == 1)
                 {
-                    BitmapImage temp = new BitmapImage(new Uri(@"/Assets/Success.png", UriKind.Relative));
                     Error err = new Error();
-                    err.img.Source = temp;
+                    err.img.Source = new BitmapImage(new Uri(@"/Assets/Success.png", UriKind.Relative));
                     err.Title = "Success";
                     err.tblMessage.Text = "ثبت نام با موفقیت انجام شد!";
                     err.ShowDialog();
@@ -325,7 +324,7 @@ namespace pellevel
             Credentials.email = tbEmail.Text;
         }
 
-        private void tbUsernameu_TextInput(object sender, TextChangedEventArgs e)
+        private void tbUsernameu_TextChanged(object sender, TextChangedEventArgs e)
         {
             // The name is copied before CheckInput so Credentials holds what was just checked.
             Credentials.username = tbUsernameu.Text;
@@ -370,30 +369,30 @@ namespace pellevel
                     // request.
                     byte[] response = client.UploadValues(url, "POST", client.QueryString);
 
-                    string temp = System.Text.Encoding.UTF8.GetString(response).ToString();
+                    string reply = System.Text.Encoding.UTF8.GetString(response);
 
                     // "recent!" means a code was requested too recently, and "phone exists!" means
                     // the number is already registered. Any reply other than the listed ones means
                     // a code was sent.
-                    if(temp == "recent!")
+                    if(reply == "recent!")
                     {
                         Error err = new Error();
                         err.tblMessage.Text = "شما به تازگی درخواست داده اید. کمی صبر کنید!";
                         err.ShowDialog();
                     }   
-                    else if(temp == "phone exists!")
+                    else if(reply == "phone exists!")
                     {
                         Error err = new Error();
                         err.tblMessage.Text = "این شماره قبلا ثبت شده است!";
                         err.ShowDialog();
                     }   
-                    else if(temp == "failed")
+                    else if(reply == "failed")
                     {
                         Error err = new Error();
                         err.tblMessage.Text = "خطا لطفا مجددا تلاش نمایید!";
                         err.ShowDialog();
                     }
-                    else if(temp == "")
+                    else if(reply == "")
                     {
                         Error err = new Error();
                         err.tblMessage.Text = "خطا لطفا مجددا تلاش نمایید!";
@@ -467,10 +466,10 @@ namespace pellevel
 
                     byte[] response = client.UploadValues(url, "POST", client.QueryString);
 
-                    string temp = System.Text.Encoding.UTF8.GetString(response).ToString();
+                    string reply = System.Text.Encoding.UTF8.GetString(response);
 
                     // An expired code sends the user back to the phone step to request a new one.
-                    if(temp == "timeout!")
+                    if(reply == "timeout!")
                     {
                         Error err = new Error();
                         err.tblMessage.Text = "کد منقضی شده است!";
@@ -478,18 +477,18 @@ namespace pellevel
                         Sup3.Visibility = Visibility.Collapsed;
                         Sup2.Visibility = Visibility.Visible;
                     }
-                    else if (temp == "wrong!")
+                    else if (reply == "wrong!")
                     {
                         Error err = new Error();
                         err.tblMessage.Text = "کد صحیح نیست!";
                         err.ShowDialog();
                     }
-                    else if(temp == "success")
+                    else if(reply == "success")
                     {
                         Sup3.Visibility = Visibility.Collapsed;
                         Sup1.Visibility = Visibility.Visible;
                     }
-                    else if(temp == "First Login!")
+                    else if(reply == "First Login!")
                     {
                         GridM.Visibility = Visibility.Collapsed;
                         GridA.Visibility = Visibility.Visible;
@@ -510,12 +509,12 @@ namespace pellevel
             }
         }
 
-        private void btnnUp_Click(object sender, RoutedEventArgs e)
+        private void btnUp_Click(object sender, RoutedEventArgs e)
         {
             Sin.Visibility = Visibility.Collapsed;
             Sup.Visibility = Visibility.Visible;
 
-            btnnUp.Visibility = Visibility.Collapsed;
+            btnUp.Visibility = Visibility.Collapsed;
             btnIn.Visibility = Visibility.Visible;
         }
 
@@ -544,21 +543,21 @@ namespace pellevel
 
                     byte[] response = client.UploadValues(url, "POST", client.QueryString);
 
-                    string temp = System.Text.Encoding.UTF8.GetString(response).ToString();
+                    string reply = System.Text.Encoding.UTF8.GetString(response);
 
-                    if (temp == "recent!")
+                    if (reply == "recent!")
                     {
                         Error err = new Error();
                         err.tblMessage.Text = "شما به تازگی درخواست داده اید. کمی صبر کنید!";
                         err.ShowDialog();
                     }
-                    else if (temp == "phone exists!")
+                    else if (reply == "phone exists!")
                     {
                         Error err = new Error();
                         err.tblMessage.Text = "این شماره قبلا ثبت شده است!";
                         err.ShowDialog();
                     }
-                    else if (temp == "failed" || temp == "")
+                    else if (reply == "failed" || reply == "")
                     {
                         Error err = new Error();
                         err.tblMessage.Text = "خطا لطفا مجددا تلاش نمایید!";
@@ -612,9 +611,9 @@ namespace pellevel
 
                     byte[] response = client.UploadValues(url, "POST", values);
 
-                    string temp = System.Text.Encoding.UTF8.GetString(response).ToString();
+                    string reply = System.Text.Encoding.UTF8.GetString(response);
 
-                    if (temp == "timeout!")
+                    if (reply == "timeout!")
                     {
                         Error err = new Error();
                         err.tblMessage.Text = "کد منقضی شده است!";
@@ -627,19 +626,19 @@ namespace pellevel
                         tbCode2.Visibility = Visibility.Collapsed;
                         btnSendC2.Visibility = Visibility.Collapsed;
                     }
-                    else if (temp == "wrong!")
+                    else if (reply == "wrong!")
                     {
                         Error err = new Error();
                         err.tblMessage.Text = "کد صحیح نیست!";
                         err.ShowDialog();
                     }
-                    else if (temp == "First Login Failed")
+                    else if (reply == "First Login Failed")
                     {
                         Error err = new Error();
                         err.tblMessage.Text = "خطا!";
                         err.ShowDialog();
                     }
-                    else if (temp == "" || temp == null)
+                    else if (reply == "" || reply == null)
                     {
                         Error err = new Error();
                         err.tblMessage.Text = "خطا!";
@@ -647,7 +646,7 @@ namespace pellevel
                     }
                     else
                     {
-                        Credentials._token = temp;
+                        Credentials._token = reply;
                         Credentials.WriteToRegistry();
                         LoginValid();
                     }
@@ -675,8 +674,8 @@ namespace pellevel
         /// </summary>
         private void NewSystem()
         {
-            string lastfourstr = aPhone.Substring(0, 2);
-            string strp = aPhone.Substring(6, aPhone.Length-6) + "****" + lastfourstr;
+            string firstTwo = aPhone.Substring(0, 2);
+            string maskedPhone = aPhone.Substring(6, aPhone.Length-6) + "****" + firstTwo;
 
             try
             {
@@ -688,23 +687,23 @@ namespace pellevel
 
                 byte[] response = client.UploadValues(url, "POST", client.QueryString);
 
-                string temp = System.Text.Encoding.UTF8.GetString(response).ToString();
+                string reply = System.Text.Encoding.UTF8.GetString(response);
 
                 // The same replies as in btnSendP_Click, shown here as numbered errors: 10015 for
                 // "recent!", 10014 for "phone exists!" and 10013 for "failed".
-                if (temp == "recent!")
+                if (reply == "recent!")
                 {
                     Error err = new Error();
                     err.tblMessage.Text = "خطای 10015";
                     err.ShowDialog();
                 }
-                else if (temp == "phone exists!")
+                else if (reply == "phone exists!")
                 {
                     Error err = new Error();
                     err.tblMessage.Text = "خطای 10014";
                     err.ShowDialog();
                 }
-                else if (temp == "failed")
+                else if (reply == "failed")
                 {
                     Error err = new Error();
                     err.tblMessage.Text = "خطای 10013";
@@ -716,7 +715,7 @@ namespace pellevel
                     // VerifySMS3 is sent Credentials.phone, so it must hold the number the code
                     // went to.
                     Credentials.phone = aPhone;
-                    tbPhoneFilter.Text = "کد فعال سازی به شماره " + strp + " ارسال شد.";
+                    tbPhoneFilter.Text = "کد فعال سازی به شماره " + maskedPhone + " ارسال شد.";
                     GridS.Visibility = Visibility.Visible;
                     GridM.Visibility = Visibility.Collapsed;
                 }
@@ -777,9 +776,9 @@ namespace pellevel
 
                     byte[] response = client.UploadValues(url, "POST", values);
 
-                    string temp = System.Text.Encoding.UTF8.GetString(response).ToString();
+                    string reply = System.Text.Encoding.UTF8.GetString(response);
 
-                    if (temp == "timeout!")
+                    if (reply == "timeout!")
                     {
                         Error err = new Error();
                         err.tblMessage.Text = "کد منقضی شده است!";
@@ -788,19 +787,19 @@ namespace pellevel
                         GridS.Visibility = Visibility.Collapsed;
                         GridM.Visibility = Visibility.Visible;
                     }
-                    else if (temp == "wrong!")
+                    else if (reply == "wrong!")
                     {
                         Error err = new Error();
                         err.tblMessage.Text = "کد صحیح نیست!";
                         err.ShowDialog();
                     }
-                    else if (temp == "First Login Failed")
+                    else if (reply == "First Login Failed")
                     {
                         Error err = new Error();
                         err.tblMessage.Text = "خطا!";
                         err.ShowDialog();
                     }
-                    else if (temp == "" || temp == null)
+                    else if (reply == "" || reply == null)
                     {
                         Error err = new Error();
                         err.tblMessage.Text = "خطا!";
@@ -808,7 +807,7 @@ namespace pellevel
                     }
                     else
                     {
-                        Credentials._token = temp;
+                        Credentials._token = reply;
                         Credentials.WriteToRegistry();
                         LoginValid();
                     }

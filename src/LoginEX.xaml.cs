@@ -10,7 +10,6 @@ using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using System.Windows.Navigation;
 using pellevel.TempUI;
-using System.Text.RegularExpressions;
 using System.Net.Http;
 using Newtonsoft.Json.Linq;
 using System.Net;
@@ -252,20 +251,20 @@ namespace pellevel
                 }
                 else
                 {
-                    Error fm = new Error();
-                    fm.tblMessage.Text = Credentials.Response;
+                    Error err = new Error();
+                    err.tblMessage.Text = Credentials.Response;
                     // These two server codes get local messages; any other response is shown as
                     // sent.
                     if (Credentials.Response == "existing_user_email")
                     {
-                        fm.tblMessage.Text = "این ایمیل قبلا ثبت شده است!";
+                        err.tblMessage.Text = "این ایمیل قبلا ثبت شده است!";
                     }
                     if (Credentials.Response == "existing_user_login")
                     {
-                        fm.tblMessage.Text = "این نام کاربری قبلا ثبت شده است!";
+                        err.tblMessage.Text = "این نام کاربری قبلا ثبت شده است!";
                     }
 
-                    fm.ShowDialog();
+                    err.ShowDialog();
                 }
             }
             catch (Exception ex)
@@ -316,13 +315,13 @@ namespace pellevel
             }
             else
             {
-                Error fm = new Error();
-                fm.tblMessage.Text = Credentials.Response;
+                Error err = new Error();
+                err.tblMessage.Text = Credentials.Response;
                 if (Credentials.Response == "Login Failed")
                 {
-                    fm.tblMessage.Text = "نام کاربری یا رمز عبور اشتباه است";
+                    err.tblMessage.Text = "نام کاربری یا رمز عبور اشتباه است";
                 }
-                fm.ShowDialog();
+                err.ShowDialog();
             }        
         }
 
@@ -353,7 +352,7 @@ namespace pellevel
                     // The collected values are posted as the form body alone, so the password
                     // stays out of the URL.
                     byte[] result = client.UploadValues(verifyUrl, "POST", values);
-                    string response = System.Text.Encoding.UTF8.GetString(result).ToString();
+                    string response = System.Text.Encoding.UTF8.GetString(result);
                     // An expired code sends the user back to sign in for a new code. A wrong code
                     // keeps this panel open for another try.
                     if (response == "timeout!")
@@ -390,7 +389,6 @@ namespace pellevel
                     {
                         // Any response not matched above is taken as the session token.
                         Credentials._token = response;
-                        Credentials.WriteToRegistry();
                         Credentials.WriteToRegistry();
                         Credentials.loggedIn = true;
                         // Show rather than ShowDialog lets this window close while the message
@@ -429,7 +427,7 @@ namespace pellevel
             }
         }
 
-        private void tbUsernameu_TextInput(object sender, TextChangedEventArgs e)
+        private void tbUsernameu_TextChanged(object sender, TextChangedEventArgs e)
         {
             // The placeholder is never stored as the username.
             if (tbUsernameu.Text != "نام کاربری" && tbUsername != null)

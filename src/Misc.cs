@@ -73,8 +73,7 @@ namespace pellevel
             // Task.FromResult only wraps a finished value, so UploadValues runs and blocks on the
             // caller's thread before the await.
             byte[] result = await Task.FromResult(client.UploadValues(url, "POST", values));
-            string response = Encoding.UTF8.GetString(result);
-            return response.ToString();
+            return Encoding.UTF8.GetString(result);
         }
 
         private static async Task<string> GetStocksWOrders()
@@ -84,8 +83,7 @@ namespace pellevel
             WebClient client = new WebClient();
             client.QueryString.Add("token", Credentials._token);
             byte[] result = await Task.FromResult(client.UploadValues(url, "POST", client.QueryString));
-            string response = Encoding.UTF8.GetString(result);
-            return response.ToString();
+            return Encoding.UTF8.GetString(result);
         }
 
         public static async Task GetActiveSubOffer()
@@ -97,19 +95,17 @@ namespace pellevel
             byte[] result = await Task.FromResult(client.UploadValues(url, "POST", client.QueryString));
             // The reply is two JSON arrays joined by '%': sub-offers first, then orders. With a
             // split count of 2, any later '%' stays inside the second part.
-            string[] Response = Encoding.UTF8.GetString(result).ToString().Split(new char[] { '%' }, 2);
+            string[] parts = Encoding.UTF8.GetString(result).Split(new char[] { '%' }, 2);
 
             // An empty array on either side clears subOffer and leaves activeOrder unchanged.
-            if (Response[0] == "[]" || Response[1] == "[]")
+            if (parts[0] == "[]" || parts[1] == "[]")
             {
                 subOffer = null;
             }
-            else if (Response[0].Length > 4 && Response[1].Length > 4)
+            else if (parts[0].Length > 4 && parts[1].Length > 4)
             {
-                string val = Response[0];
-                string val2 = Response[1];
-                subOffer = JsonConvert.DeserializeObject<SubO[]>(val)[0];
-                activeOrder = JsonConvert.DeserializeObject<Order[]>(val2)[0];
+                subOffer = JsonConvert.DeserializeObject<SubO[]>(parts[0])[0];
+                activeOrder = JsonConvert.DeserializeObject<Order[]>(parts[1])[0];
             }
         }
 
@@ -124,8 +120,7 @@ namespace pellevel
                 WebClient client = new WebClient();
                 client.QueryString.Add("token", Credentials._token);
                 byte[] result = client.UploadValues(url, "POST", client.QueryString);
-                string response = Encoding.UTF8.GetString(result);
-                Response = response.ToString();
+                Response = Encoding.UTF8.GetString(result);
                 return;
             });
             if (Response== "[]")
@@ -140,21 +135,20 @@ namespace pellevel
 
         public static async Task FetchStocksWOrders()
         {
-            string news = "";
+            string reply = "";
             await Task.Run(() =>
             {
                 string url = Misc.host + "/non-wordpress/App/GetStocks.php";
                 WebClient client = new WebClient();
                 client.QueryString.Add("token", Credentials._token);
                 byte[] result =  client.UploadValues(url, "POST", client.QueryString);
-                string response = Encoding.UTF8.GetString(result);
-                news = response.ToString();
+                reply = Encoding.UTF8.GetString(result);
                 return;
             });
             // Uses the same '%'-joined format, with the stock list before the orders.
-            string[] Response = news.Split(new char[] { '%' }, 2);
-            stocks = JsonConvert.DeserializeObject<Stock[]>(Response[0]);
-            _orders = JsonConvert.DeserializeObject<Order[]>(Response[1]);
+            string[] parts = reply.Split(new char[] { '%' }, 2);
+            stocks = JsonConvert.DeserializeObject<Stock[]>(parts[0]);
+            _orders = JsonConvert.DeserializeObject<Order[]>(parts[1]);
         }
 
         private static async Task<string> GetOrders(string region, string realm, string faction)
@@ -171,8 +165,7 @@ namespace pellevel
             values.Add("realm", realm);
             values.Add("faction", faction);
             byte[] result = await Task.FromResult(client.UploadValues(url, "POST", values));
-            string response = Encoding.UTF8.GetString(result);
-            return response.ToString();
+            return Encoding.UTF8.GetString(result);
         }
 
         public static async Task FetchOrders()
@@ -241,8 +234,7 @@ namespace pellevel
             WebClient client = new WebClient();
             client.QueryString.Add("token", Credentials._token);
             byte[] result = client.UploadValues(url, "POST", client.QueryString);
-            string response = Encoding.UTF8.GetString(result);
-            _prices = JsonConvert.DeserializeObject<Prices>(response.ToString());
+            _prices = JsonConvert.DeserializeObject<Prices>(Encoding.UTF8.GetString(result));
         }
 
         public static string ChangeDate(string inDate)

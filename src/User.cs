@@ -48,7 +48,7 @@ namespace pellevel
             var response = Encoding.UTF8.GetString(data);
             // Tabs and newlines are stripped, so a reply like "Version!\n" still matches the exact
             // comparison below.
-            Response = Regex.Replace(response.ToString(), @"[\t\n\r]", "");
+            Response = Regex.Replace(response, @"[\t\n\r]", "");
             });
             // On a version reply only `version` changes; every other field keeps its previous
             // value.
@@ -92,8 +92,7 @@ namespace pellevel
             var client = new WebClient();
             client.QueryString.Add("token", Credentials._token);
             var data = client.UploadValues(Misc.host + "/non-wordpress/App/GetUser.php", "POST", client.QueryString);
-            var response = Encoding.UTF8.GetString(data);
-            return response.ToString();
+            return Encoding.UTF8.GetString(data);
         }
 
         /// <summary>
@@ -131,8 +130,7 @@ namespace pellevel
             values.Add("bank_name", bank_name);
 
             var data = client.UploadValues(Misc.host + "/non-wordpress/App/SendUser.php", "POST", values);
-            var response = Encoding.UTF8.GetString(data);
-            return response.ToString();
+            return Encoding.UTF8.GetString(data);
         }
     }
 }
