@@ -66,8 +66,7 @@ namespace pellevel
             TimeZoneInfo iran = TimeZoneInfo.FindSystemTimeZoneById("Iran Standard Time");
             DateTime date = TimeZoneInfo.ConvertTime(dt, iran);
             PersianCalendar pc = new PersianCalendar();
-            string result = string.Format("{0}/{1}/{2} {3}:{4}", pc.GetYear(date), pc.GetMonth(date), pc.GetDayOfMonth(date), pc.GetHour(date), pc.GetMinute(date));
-            return result;
+            return string.Format("{0}/{1}/{2} {3}:{4}", pc.GetYear(date), pc.GetMonth(date), pc.GetDayOfMonth(date), pc.GetHour(date), pc.GetMinute(date));
         }
     }
 }

@@ -75,7 +75,7 @@ namespace pellevel
             {
                 // Only digits survive, so later parsing sees digits or an empty string. Setting
                 // Text raises TextChanged again, but the second pass finds nothing to strip.
-                tbxFill.Text = System.Text.RegularExpressions.Regex.Replace(tbxFill.Text.ToString(), "[^0-9]", "");
+                tbxFill.Text = System.Text.RegularExpressions.Regex.Replace(tbxFill.Text, "[^0-9]", "");
                 tbxFill.Foreground = System.Windows.Media.Brushes.White;
             }
         }
@@ -246,7 +246,7 @@ namespace pellevel
 
 
             // Percent filled, e.g. 250,000 of 1,000,000 gives 25.
-            pbFill.Value = ((float)order.filled / (float)order.amount) * 100;
+            pbFill.Value = ((float)order.filled / order.amount) * 100;
 
             if (order.special == "1")
             {

@@ -26,7 +26,7 @@ namespace pellevel
         /// Raw reply body of the last create, update or delete call. Each click handler reads it
         /// right after its own await.
         /// </summary>
-        string detail;
+        string reply;
         /// <summary>
         /// The request this row represents. Control edits reach it only in btnAccept_Click and
         /// btnUpdate_Click. btnCancel_Click and SetST copy it back into the controls.
@@ -88,37 +88,37 @@ namespace pellevel
         {
             if (comboBox_Region.SelectedItem == null || comboBox_Faction.SelectedItem == null || tbGold.Text == "" || tbGold.Text == "مقدار گلد" || tbGold.Text == null)
             {
-                pellevel.TempUI.Error c = new pellevel.TempUI.Error();
-                c.tblMessage.Text = "ورودی های خود را چک کنید!";
-                c.ShowDialog();
+                pellevel.TempUI.Error err = new pellevel.TempUI.Error();
+                err.tblMessage.Text = "ورودی های خود را چک کنید!";
+                err.ShowDialog();
                 return;
             }
             if (checkBox_IsClassic.IsChecked == true && comboBox_Region.Text == "اروپا" && comboBox_ClassicEU.SelectedItem == null)
             {
-                pellevel.TempUI.Error c = new pellevel.TempUI.Error();
-                c.tblMessage.Text = "ورودی های خود را چک کنید!";
-                c.ShowDialog();
+                pellevel.TempUI.Error err = new pellevel.TempUI.Error();
+                err.tblMessage.Text = "ورودی های خود را چک کنید!";
+                err.ShowDialog();
                 return;
             }
             if (checkBox_IsClassic.IsChecked == false && comboBox_Region.Text == "اروپا" && comboBox_RetailEU.SelectedItem == null)
             {
-                pellevel.TempUI.Error c = new pellevel.TempUI.Error();
-                c.tblMessage.Text = "ورودی های خود را چک کنید!";
-                c.ShowDialog();
+                pellevel.TempUI.Error err = new pellevel.TempUI.Error();
+                err.tblMessage.Text = "ورودی های خود را چک کنید!";
+                err.ShowDialog();
                 return;
             }
             if (checkBox_IsClassic.IsChecked == true && comboBox_Region.Text == "امریکا" && comboBox_ClassicUS.SelectedItem == null)
             {
-                pellevel.TempUI.Error c = new pellevel.TempUI.Error();
-                c.tblMessage.Text = "ورودی های خود را چک کنید!";
-                c.ShowDialog();
+                pellevel.TempUI.Error err = new pellevel.TempUI.Error();
+                err.tblMessage.Text = "ورودی های خود را چک کنید!";
+                err.ShowDialog();
                 return;
             }
             if (checkBox_IsClassic.IsChecked == false && comboBox_Region.Text == "امریکا" && comboBox_RetailUS.SelectedItem == null)
             {
-                pellevel.TempUI.Error c = new pellevel.TempUI.Error();
-                c.tblMessage.Text = "ورودی های خود را چک کنید!";
-                c.ShowDialog();
+                pellevel.TempUI.Error err = new pellevel.TempUI.Error();
+                err.tblMessage.Text = "ورودی های خود را چک کنید!";
+                err.ShowDialog();
                 return;
             }
             // Input longer than 11 characters, or that is not a whole number within the int range,
@@ -126,9 +126,9 @@ namespace pellevel
             int gold;
             if (tbGold.Text.Length > 11 || !int.TryParse(tbGold.Text, out gold))
             {
-                pellevel.TempUI.Error c = new pellevel.TempUI.Error();
-                c.tblMessage.Text = "ورودی های خود را چک کنید!";
-                c.ShowDialog();
+                pellevel.TempUI.Error err = new pellevel.TempUI.Error();
+                err.tblMessage.Text = "ورودی های خود را چک کنید!";
+                err.ShowDialog();
                 return;
             }
             // Classic amounts must be at least 500 and a multiple of 100, so 500 and 600 pass and
@@ -137,30 +137,30 @@ namespace pellevel
             // so a small amount gets the minimum message.
             if (Convert.ToInt32(tbGold.Text) < 500 && checkBox_IsClassic.IsChecked == true)
             {
-                pellevel.TempUI.Error w2 = new pellevel.TempUI.Error();
-                w2.tblMessage.Text = "مقدار گلد باید بیشتر از 500 باشد!";
-                w2.ShowDialog();
+                pellevel.TempUI.Error err = new pellevel.TempUI.Error();
+                err.tblMessage.Text = "مقدار گلد باید بیشتر از 500 باشد!";
+                err.ShowDialog();
                 return;
             }
             if (Convert.ToInt32(tbGold.Text) < 200000 && checkBox_IsClassic.IsChecked != true)
             {
-                pellevel.TempUI.Error w2 = new pellevel.TempUI.Error();
-                w2.tblMessage.Text = "مقدار گلد باید بیشتر از 200000 باشد!";
-                w2.ShowDialog();
+                pellevel.TempUI.Error err = new pellevel.TempUI.Error();
+                err.tblMessage.Text = "مقدار گلد باید بیشتر از 200000 باشد!";
+                err.ShowDialog();
                 return;
             }
             if (Convert.ToInt32(tbGold.Text) % 100 != 0 && checkBox_IsClassic.IsChecked == true)
             {
-                pellevel.TempUI.Error w2 = new pellevel.TempUI.Error();
-                w2.tblMessage.Text = "مقدار گلد باید عدد رندتری باشد!";
-                w2.ShowDialog();
+                pellevel.TempUI.Error err = new pellevel.TempUI.Error();
+                err.tblMessage.Text = "مقدار گلد باید عدد رندتری باشد!";
+                err.ShowDialog();
                 return;
             }
             if (Convert.ToInt32(tbGold.Text) % 100000 != 0 && checkBox_IsClassic.IsChecked != true)
             {
-                pellevel.TempUI.Error w2 = new pellevel.TempUI.Error();
-                w2.tblMessage.Text = "مقدار گلد باید عدد رندتری باشد!";
-                w2.ShowDialog();
+                pellevel.TempUI.Error err = new pellevel.TempUI.Error();
+                err.tblMessage.Text = "مقدار گلد باید عدد رندتری باشد!";
+                err.ShowDialog();
                 return;
             }
             // qs is filled before the duplicate scan because the scan compares this control's own
@@ -173,26 +173,24 @@ namespace pellevel
             qs.region = comboBox_Region.Text == "اروپا" ? "EU" : "US";
             qs.server = SelectedRealm();
             qs.faction = comboBox_Faction.Text;
-            int app= 0;
-            int count = 0;
+            int matches = 0;
             // The loop also visits this control, and its qs was filled just above, so it always
-            // matches itself once. app > 1 therefore means another row has the same region, realm
+            // matches itself once. matches > 1 therefore means another row has the same region, realm
             // and faction. The classic flag and the amount are not compared. Every child of the
             // parent panel must be a QuickSellT, or the foreach cast throws.
-            foreach (QuickSellT i in (this.Parent as StackPanel).Children)
+            foreach (QuickSellT row in (this.Parent as StackPanel).Children)
             {
-                count++;
-                if(i.qs.region == qs.region && i.qs.server == qs.server && i.qs.faction == qs.faction)
+                if(row.qs.region == qs.region && row.qs.server == qs.server && row.qs.faction == qs.faction)
                 {
-                    app++;
+                    matches++;
                 }
 
             }
-            if(app > 1)
+            if(matches > 1)
             {
-                pellevel.TempUI.Error c2 = new pellevel.TempUI.Error();
-                c2.tblMessage.Text = "شما قبلا با این مشخصات درخواست داده اید!";
-                c2.ShowDialog();
+                pellevel.TempUI.Error err = new pellevel.TempUI.Error();
+                err.tblMessage.Text = "شما قبلا با این مشخصات درخواست داده اید!";
+                err.ShowDialog();
                 return;
             }
             try
@@ -200,7 +198,7 @@ namespace pellevel
                 await GetUpload(qs);
                 // The create endpoint's reply body becomes the request id. A reply that is not a
                 // number throws, and the catch below handles it.
-                qs.id = Convert.ToInt32(detail);
+                qs.id = Convert.ToInt32(reply);
                 id.Text = qs.id.ToString();
                 tbStatus.Text = "در انتظار پاسخ پشتیبانی";
                 comboBox_ClassicEU.IsEnabled = false;
@@ -218,22 +216,22 @@ namespace pellevel
                 btnUpdate.Visibility = Visibility.Collapsed;
                 btnDelete.Visibility = Visibility.Visible;
                 BitmapImage image = new BitmapImage(new Uri("/Assets/Success.png", UriKind.Relative));
-                pellevel.TempUI.Error c = new pellevel.TempUI.Error();
-                c.img.Source = image;
-                c.tblMessage.Text = "درخواست شما ثبت شد. همکاران ما درخواست را بررسی خواهند کرد و قیمت را به شما اعلام خواهند کرد.";
-                c.ShowDialog();
+                pellevel.TempUI.Error err = new pellevel.TempUI.Error();
+                err.img.Source = image;
+                err.tblMessage.Text = "درخواست شما ثبت شد. همکاران ما درخواست را بررسی خواهند کرد و قیمت را به شما اعلام خواهند کرد.";
+                err.ShowDialog();
                 btnAccept.Visibility = Visibility.Collapsed;
                 btnCancel.Visibility = Visibility.Collapsed;
                 btnDelete.Visibility = Visibility.Visible;
 
             }
-            catch(Exception ex)
+            catch(Exception)
             {
                 // Reached on network errors, error statuses, and a non-numeric id reply alike. The
                 // row keeps whatever state it reached before the throw.
-                pellevel.TempUI.Error w2 = new pellevel.TempUI.Error();
-                w2.tblMessage.Text = "خطا! لطفا مجددا تلاش کنید.";
-                w2.ShowDialog();
+                pellevel.TempUI.Error err = new pellevel.TempUI.Error();
+                err.tblMessage.Text = "خطا! لطفا مجددا تلاش کنید.";
+                err.ShowDialog();
 
             }
 
@@ -247,34 +245,33 @@ namespace pellevel
                     // Keeps only digits and dots. Assigning Text here raises TextChanged again.
                     // The second pass finds nothing to strip, so it stops. The placeholder text is
                     // skipped so it is not wiped to empty.
-                    tbGold.Text = Regex.Replace(tbGold.Text.ToString(), "[^.0-9]", "");
+                    tbGold.Text = Regex.Replace(tbGold.Text, "[^.0-9]", "");
                 }
 
         }
 
-        private string UploadStock(QuickSell s)
+        private string UploadQuickSell(QuickSell s)
         {
-            string host = Misc.host + "/non-wordpress/App/CreateQuickSell.php";
+            string url = Misc.host + "/non-wordpress/App/CreateQuickSell.php";
             using (WebClient client = new WebClient())
             {
                 client.QueryString.Add("token", Credentials._token);
                 client.QueryString.Add("region", s.region);
-                client.QueryString.Add("classic", s.is_classic.ToString());
+                client.QueryString.Add("classic", s.is_classic);
                 client.QueryString.Add("server", s.server);
                 client.QueryString.Add("faction", s.faction);
                 client.QueryString.Add("amount", s.amount.ToString());
 
                 // UploadValues blocks until the reply arrives and throws WebException on an error
                 // status, which the calling click handlers catch. The reply is decoded as UTF-8.
-                byte[] result = client.UploadValues(host, "POST", client.QueryString);
-                string ResponseText = System.Text.Encoding.UTF8.GetString(result);
-                return ResponseText.ToString();
+                byte[] result = client.UploadValues(url, "POST", client.QueryString);
+                return System.Text.Encoding.UTF8.GetString(result);
             }
         }
         private async Task GetUpload(QuickSell s)
         {
             // UploadStock runs on the thread pool, so the window stays responsive while it waits.
-            detail = await Task.Run(() => UploadStock(s));
+            reply = await Task.Run(() => UploadQuickSell(s));
 
         }
 
@@ -290,7 +287,7 @@ namespace pellevel
             else
             {
                 tbGold.Text = qs.amount.ToString();
-                checkBox_IsClassic.IsChecked = qs.is_classic == "1" ? true : false;
+                checkBox_IsClassic.IsChecked = qs.is_classic == "1";
                 comboBox_Region.Text = qs.region == "EU" ? "اروپا" : "امریکا";
                 if (checkBox_IsClassic.IsChecked == true && qs.region == "EU")
                 {
@@ -324,23 +321,23 @@ namespace pellevel
             // that stand for "nothing chosen".
             if (comboBox_Region.Text == "سرور" || comboBox_Faction.Text == "فکشن" || tbGold.Text == "" || tbGold.Text == null)
             {
-                pellevel.TempUI.Error c = new pellevel.TempUI.Error();
-                c.tblMessage.Text = "ورودی های خود را چک کنید!";
-                c.ShowDialog();
+                pellevel.TempUI.Error err = new pellevel.TempUI.Error();
+                err.tblMessage.Text = "ورودی های خود را چک کنید!";
+                err.ShowDialog();
                 return;
             }
             else if (checkBox_IsClassic.IsChecked == true && comboBox_ClassicEU.Text == "سرور")
             {
-                pellevel.TempUI.Error c = new pellevel.TempUI.Error();
-                c.tblMessage.Text = "ورودی های خود را چک کنید!";
-                c.ShowDialog();
+                pellevel.TempUI.Error err = new pellevel.TempUI.Error();
+                err.tblMessage.Text = "ورودی های خود را چک کنید!";
+                err.ShowDialog();
                 return;
             }
             else if (checkBox_IsClassic.IsChecked == false && comboBox_RetailEU.Text == "ریلم")
             {
-                pellevel.TempUI.Error c = new pellevel.TempUI.Error();
-                c.tblMessage.Text = "ورودی های خود را چک کنید!";
-                c.ShowDialog();
+                pellevel.TempUI.Error err = new pellevel.TempUI.Error();
+                err.tblMessage.Text = "ورودی های خود را چک کنید!";
+                err.ShowDialog();
                 return;
             }
             // The amount follows the rules of btnAccept_Click: a whole number, at least 500 and a
@@ -349,9 +346,9 @@ namespace pellevel
             bool classic = checkBox_IsClassic.IsChecked == true;
             if (!int.TryParse(tbGold.Text, out gold) || gold < (classic ? 500 : 200000) || gold % (classic ? 100 : 100000) != 0)
             {
-                pellevel.TempUI.Error c = new pellevel.TempUI.Error();
-                c.tblMessage.Text = "ورودی های خود را چک کنید!";
-                c.ShowDialog();
+                pellevel.TempUI.Error err = new pellevel.TempUI.Error();
+                err.tblMessage.Text = "ورودی های خود را چک کنید!";
+                err.ShowDialog();
                 return;
             }
             // id.Text is written by SetST and by btnAccept_Click.
@@ -369,39 +366,38 @@ namespace pellevel
                 btnCancel.Visibility = Visibility.Collapsed;
                 btnDelete.Visibility = Visibility.Visible;
             }
-            catch(Exception ex)
+            catch(Exception)
             {
                 // The row stays in edit mode, so the user can press Update again.
-                pellevel.TempUI.Error w2 = new pellevel.TempUI.Error();
-                w2.tblMessage.Text = "خطا! لطفا مجددا تلاش کنید.";
-                w2.ShowDialog();
+                pellevel.TempUI.Error err = new pellevel.TempUI.Error();
+                err.tblMessage.Text = "خطا! لطفا مجددا تلاش کنید.";
+                err.ShowDialog();
 
             }
 
         }
-        private string UploadStockU(QuickSell s)
+        private string UploadQuickSellU(QuickSell s)
         {
-            string host = Misc.host + "/non-wordpress/App/UpdateStock.php";
+            string url = Misc.host + "/non-wordpress/App/UpdateStock.php";
             using (WebClient client = new WebClient())
             {
                 client.QueryString.Add("token", Credentials._token);
                 client.QueryString.Add("id", s.id.ToString());
                 client.QueryString.Add("region", s.region);
-                client.QueryString.Add("classic", s.is_classic.ToString());
+                client.QueryString.Add("classic", s.is_classic);
                 client.QueryString.Add("server", s.server);
                 client.QueryString.Add("faction", s.faction);
                 // Same fields as CreateQuickSell plus the id, so the server can find the request
                 // to change.
                 client.QueryString.Add("amount", s.amount.ToString());
 
-                byte[] result = client.UploadValues(host, "POST", client.QueryString);
-                string ResponseText = System.Text.Encoding.UTF8.GetString(result);
-                return ResponseText.ToString();
+                byte[] result = client.UploadValues(url, "POST", client.QueryString);
+                return System.Text.Encoding.UTF8.GetString(result);
             }
         }
         private async Task GetUploadU(QuickSell s)
         {
-            detail = await Task.Run(() => UploadStockU(s));
+            reply = await Task.Run(() => UploadQuickSellU(s));
 
         }
 
@@ -459,44 +455,43 @@ namespace pellevel
         {
             try
             {
-                await DeleteStock(qs);
+                await DeleteQuickSell(qs);
                 // The delete endpoint answers "1" on success. Any other body keeps the row and
                 // shows the retry message.
-                if (detail == "1")
+                if (reply == "1")
                 {
                     (this.Parent as StackPanel).Children.Remove(this);
                 }
                 else
                 {
-                    pellevel.TempUI.Error w2 = new pellevel.TempUI.Error();
-                    w2.tblMessage.Text = "خطا! لطفا مجددا تلاش کنید.";
-                    w2.ShowDialog();
+                    pellevel.TempUI.Error err = new pellevel.TempUI.Error();
+                    err.tblMessage.Text = "خطا! لطفا مجددا تلاش کنید.";
+                    err.ShowDialog();
                 }
             }
-            catch(Exception ex)
+            catch(Exception)
             {
-                pellevel.TempUI.Error w2 = new pellevel.TempUI.Error();
-                w2.tblMessage.Text = "خطا! لطفا مجددا تلاش کنید.";
-                w2.ShowDialog();
+                pellevel.TempUI.Error err = new pellevel.TempUI.Error();
+                err.tblMessage.Text = "خطا! لطفا مجددا تلاش کنید.";
+                err.ShowDialog();
             }
         }
 
         private string DeleteReq(QuickSell s)
         {
-            string host = Misc.host + "/non-wordpress/App/RemoveQuickSell.php";
+            string url = Misc.host + "/non-wordpress/App/RemoveQuickSell.php";
             using (WebClient client = new WebClient())
             {
                 client.QueryString.Add("token", Credentials._token);
                 // Only the token and the id are needed to remove a request.
                 client.QueryString.Add("id", s.id.ToString());
-                byte[] result = client.UploadValues(host, "POST", client.QueryString);
-                string ResponseText = System.Text.Encoding.UTF8.GetString(result);
-                return ResponseText.ToString();
+                byte[] result = client.UploadValues(url, "POST", client.QueryString);
+                return System.Text.Encoding.UTF8.GetString(result);
             }
         }
-        private async Task DeleteStock(QuickSell s)
+        private async Task DeleteQuickSell(QuickSell s)
         {
-            detail = await Task.Run(() => DeleteReq(s));
+            reply = await Task.Run(() => DeleteReq(s));
 
         }
 
@@ -509,7 +504,7 @@ namespace pellevel
             tbGold.Foreground = Brushes.White;
             id.Text = qs.id.ToString();
             tbGold.Text = qs.amount.ToString();
-            checkBox_IsClassic.IsChecked = qs.is_classic == "1" ? true : false;
+            checkBox_IsClassic.IsChecked = qs.is_classic == "1";
             comboBox_Region.Text = qs.region == "EU" ? "اروپا" : "امریکا";
             if (checkBox_IsClassic.IsChecked == true && qs.region == "EU")
             {
@@ -656,8 +651,7 @@ namespace pellevel
         /// </summary>
         private string SelectedRealm()
         {
-            string selected = comboBox_Region.Text == "اروپا" ? checkBox_IsClassic.IsChecked == true ? comboBox_ClassicEU.Text : comboBox_RetailEU.Text : comboBox_Region.Text == "امریکا" ? checkBox_IsClassic.IsChecked == true ? comboBox_ClassicUS.Text : comboBox_RetailUS.Text : "";
-            return selected;
+            return comboBox_Region.Text == "اروپا" ? checkBox_IsClassic.IsChecked == true ? comboBox_ClassicEU.Text : comboBox_RetailEU.Text : comboBox_Region.Text == "امریکا" ? checkBox_IsClassic.IsChecked == true ? comboBox_ClassicUS.Text : comboBox_RetailUS.Text : "";
         }
 
         /// <summary>
@@ -713,9 +707,9 @@ namespace pellevel
             // When Misc.user.is_on is 0, the handler returns before anything is built or sent.
             if(Misc.user.is_on == 0)
             {
-                pellevel.TempUI.Error w2 = new pellevel.TempUI.Error();
-                w2.tblMessage.Text = "هم اکنون خارج از تایم کاری PelleVel می باشد.";
-                w2.ShowDialog();
+                pellevel.TempUI.Error err = new pellevel.TempUI.Error();
+                err.tblMessage.Text = "هم اکنون خارج از تایم کاری PelleVel می باشد.";
+                err.ShowDialog();
                 return;
             }
             // The Quick dialog is built and filled before the status change is sent, but it is
@@ -741,7 +735,7 @@ namespace pellevel
                 // inside the lambda and read after the await.
                 await Task.Run(() =>
                 {
-                    string host = Misc.host + "/non-wordpress/App/ChangeQuickSellStatus.php";
+                    string url = Misc.host + "/non-wordpress/App/ChangeQuickSellStatus.php";
                     using (WebClient client = new WebClient())
                     {
                         client.QueryString.Add("token", Credentials._token);
@@ -749,19 +743,18 @@ namespace pellevel
                         // Marks this request id as "Active" on the server.
                         client.QueryString.Add("status", "Active");
 
-                        byte[] result = client.UploadValues(host, "POST", client.QueryString);
-                        string ResponseText = System.Text.Encoding.UTF8.GetString(result);
-                        Response = ResponseText.ToString();
+                        byte[] result = client.UploadValues(url, "POST", client.QueryString);
+                        Response = System.Text.Encoding.UTF8.GetString(result);
                     }
                     return;
                 }
                 );
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                pellevel.TempUI.Error w2 = new pellevel.TempUI.Error();
-                w2.tblMessage.Text = "خطا! لطفا مجددا تلاش کنید.";
-                w2.ShowDialog();
+                pellevel.TempUI.Error err = new pellevel.TempUI.Error();
+                err.tblMessage.Text = "خطا! لطفا مجددا تلاش کنید.";
+                err.ShowDialog();
                 return;
             }
             if (Response == "1")
@@ -773,9 +766,9 @@ namespace pellevel
             }
             else
             {
-                pellevel.TempUI.Error w2 = new pellevel.TempUI.Error();
-                w2.tblMessage.Text = "خطا! لطفا مجددا تلاش کنید.";
-                w2.ShowDialog();
+                pellevel.TempUI.Error err = new pellevel.TempUI.Error();
+                err.tblMessage.Text = "خطا! لطفا مجددا تلاش کنید.";
+                err.ShowDialog();
             }
         }
 

@@ -136,7 +136,7 @@ namespace pellevel
                 ttSecond.Content = "پاسخ داده شد";
                 elpStep4.Opacity = 1;
                 elpStep4.Fill = Brushes.DarkOrange;
-                ttForth.Content = "در انتظار تایید";
+                ttFourth.Content = "در انتظار تایید";
                 tbPrice.Text = request.price.ToString("N0");
                 SpPrice.Visibility = Visibility.Visible;
                 tbStatus.Text = "منتظر تایید نهایی بمانید";
@@ -160,7 +160,7 @@ namespace pellevel
                 ttSecond.Content = "پاسخ داده شد";
                 elpStep4.Opacity = 1;
                 elpStep4.Fill = Brushes.Red;
-                ttForth.Content = "رد شد";
+                ttFourth.Content = "رد شد";
                 tbStatus.Text = "متاسفانه پشتیبانی موافقت نکرد. در صورتی که فکر میکنید اشتباهی شده است با پشتیبانی تماس بگیرید";
             }
             else if (request.status == "Complete")
@@ -183,7 +183,7 @@ namespace pellevel
                 ttSecond.Content = "پاسخ داده شد";
                 elpStep4.Opacity = 1;
                 elpStep4.Fill = Brushes.Green;
-                ttForth.Content = "تایید نهایی کامل شد";
+                ttFourth.Content = "تایید نهایی کامل شد";
                 tbStatus.Text = "تمامی عملیات ها با موفقیت تایید شد. از همکاری شما سپاسگذاریم";
                 // Only Complete recolours tbStatus.
                 tbStatus.Foreground = Brushes.Green;
@@ -199,9 +199,9 @@ namespace pellevel
             // A combo box still showing its XAML default Text counts as no type chosen.
             if (comboBox_type.Text == "نوع درخواست" || tbxReq.Text == "متن درخواست خود را اینجا بنویسید\n (برای مثال: 4 تا گیم تایم اروپا برای فروش)" || tbxReq.Text == "")
             {
-                TempUI.Error temp = new TempUI.Error();
-                temp.tblMessage.Text = "ورودی های خود را چک کنید!";
-                temp.ShowDialog();
+                TempUI.Error err = new TempUI.Error();
+                err.tblMessage.Text = "ورودی های خود را چک کنید!";
+                err.ShowDialog();
             }
             else
             {
@@ -224,9 +224,8 @@ namespace pellevel
                         webClient.QueryString.Add("title", title);
                         webClient.QueryString.Add("req", req);
                         // Posts the collection as form fields and returns the raw reply bytes.
-                        byte[] qs_res = webClient.UploadValues(API_URL, "POST", webClient.QueryString);
-                        string s = Encoding.UTF8.GetString(qs_res);
-                        response = s.ToString();
+                        byte[] data = webClient.UploadValues(API_URL, "POST", webClient.QueryString);
+                        response = Encoding.UTF8.GetString(data);
                     });
                     if (response != "0" && response != "")
                     {
@@ -243,19 +242,18 @@ namespace pellevel
 
                         tbxReq.IsReadOnly = true;
                         comboBox_type.IsEnabled = false;
-                        BitmapImage w = new BitmapImage(new Uri($"/Assets/Success.png", UriKind.Relative));
-                        TempUI.Error temp = new TempUI.Error();
-                        temp.img.Source = w;
-                        temp.tblMessage.Text = "درخواست شما ثبت شد. همکاران ما درخواست را بررسی و پاسخ را به شما اعلام خواهند کرد.";
-                        temp.ShowDialog();
+                        TempUI.Error err = new TempUI.Error();
+                        err.img.Source = new BitmapImage(new Uri("/Assets/Success.png", UriKind.Relative));
+                        err.tblMessage.Text = "درخواست شما ثبت شد. همکاران ما درخواست را بررسی و پاسخ را به شما اعلام خواهند کرد.";
+                        err.ShowDialog();
                         btnCancel.Visibility = Visibility.Visible;
                         tbStatus.Text = "لطفا منتظر پاسخ پشتیبانی بمانید";
                     }
                     else
                     {
-                        TempUI.Error temp = new TempUI.Error();
-                        temp.tblMessage.Text = "خطا! لطفا با پشتیبانی تماس بگیرید";
-                        temp.ShowDialog();
+                        TempUI.Error err = new TempUI.Error();
+                        err.tblMessage.Text = "خطا! لطفا با پشتیبانی تماس بگیرید";
+                        err.ShowDialog();
                         btnAccept.Visibility = Visibility.Visible;
                         btnCancel.Visibility = Visibility.Visible;
                     }
@@ -263,9 +261,9 @@ namespace pellevel
                 catch (Exception)
                 {
                     // Both buttons come back so the customer can retry or discard the draft.
-                    TempUI.Error temp = new TempUI.Error();
-                    temp.tblMessage.Text = "خطا در برقراری ارتباط با سرور";
-                    temp.ShowDialog();
+                    TempUI.Error err = new TempUI.Error();
+                    err.tblMessage.Text = "خطا در برقراری ارتباط با سرور";
+                    err.ShowDialog();
                     btnAccept.Visibility = Visibility.Visible;
                     btnCancel.Visibility = Visibility.Visible;
                 }
@@ -319,17 +317,17 @@ namespace pellevel
                         WebClient webClient = new WebClient();
                         webClient.QueryString.Add("token", Credentials._token);
                         webClient.QueryString.Add("id", request.id.ToString());
-                        byte[] qs_res = webClient.UploadValues(API_URL, "POST", webClient.QueryString);
-                        string response = Encoding.UTF8.GetString(qs_res);
-                        if (response.ToString() == "1")
+                        byte[] data = webClient.UploadValues(API_URL, "POST", webClient.QueryString);
+                        string response = Encoding.UTF8.GetString(data);
+                        if (response == "1")
                         {
                             (this.Parent as StackPanel).Children.Remove(this);
                         }
                         else
                         {
-                            TempUI.Error temp = new TempUI.Error();
-                            temp.tblMessage.Text = "خطا! لطفا با پشتیبانی تماس بگیرید";
-                            temp.ShowDialog();
+                            TempUI.Error err = new TempUI.Error();
+                            err.tblMessage.Text = "خطا! لطفا با پشتیبانی تماس بگیرید";
+                            err.ShowDialog();
                             // Only cancel comes back, because accept is never offered for a stored
                             // request.
                             btnCancel.Visibility = Visibility.Visible;
@@ -337,9 +335,9 @@ namespace pellevel
                     }
                     catch (Exception)
                     {
-                        TempUI.Error temp = new TempUI.Error();
-                        temp.tblMessage.Text = "خطا در برقراری ارتباط با سرور";
-                        temp.ShowDialog();
+                        TempUI.Error err = new TempUI.Error();
+                        err.tblMessage.Text = "خطا در برقراری ارتباط با سرور";
+                        err.ShowDialog();
                         btnCancel.Visibility = Visibility.Visible;
                     }
                 }
@@ -356,25 +354,25 @@ namespace pellevel
                             WebClient webClient = new WebClient();
                             webClient.QueryString.Add("token", Credentials._token);
                             webClient.QueryString.Add("id", request.id.ToString());
-                            byte[] qs_res = webClient.UploadValues(API_URL, "POST", webClient.QueryString);
-                            string response = Encoding.UTF8.GetString(qs_res);
-                            if (response.ToString() == "1")
+                            byte[] data = webClient.UploadValues(API_URL, "POST", webClient.QueryString);
+                            string response = Encoding.UTF8.GetString(data);
+                            if (response == "1")
                             {
                                 (this.Parent as StackPanel).Children.Remove(this);
                             }
                             else
                             {
-                                TempUI.Error temp = new TempUI.Error();
-                                temp.tblMessage.Text = "خطا! لطفا با پشتیبانی تماس بگیرید";
-                                temp.ShowDialog();
+                                TempUI.Error err = new TempUI.Error();
+                                err.tblMessage.Text = "خطا! لطفا با پشتیبانی تماس بگیرید";
+                                err.ShowDialog();
                                 btnCancel.Visibility = Visibility.Visible;
                             }
                         }
                         catch (Exception)
                         {
-                            TempUI.Error temp = new TempUI.Error();
-                            temp.tblMessage.Text = "خطا در برقراری ارتباط با سرور";
-                            temp.ShowDialog();
+                            TempUI.Error err = new TempUI.Error();
+                            err.tblMessage.Text = "خطا در برقراری ارتباط با سرور";
+                            err.ShowDialog();
                             btnCancel.Visibility = Visibility.Visible;
                         }
                     }
@@ -396,9 +394,9 @@ namespace pellevel
                 WebClient webClient = new WebClient();
                 webClient.QueryString.Add("token", Credentials._token);
                 webClient.QueryString.Add("id", request.id.ToString());
-                byte[] qs_res = webClient.UploadValues(API_URL, "POST", webClient.QueryString);
-                string response = Encoding.UTF8.GetString(qs_res);
-                if (response.ToString() == "1")
+                byte[] data = webClient.UploadValues(API_URL, "POST", webClient.QueryString);
+                string response = Encoding.UTF8.GetString(data);
+                if (response == "1")
                 {
                     btnAccept.Visibility = Visibility.Hidden;
                     btnUpdate.Visibility = Visibility.Hidden;
@@ -413,25 +411,25 @@ namespace pellevel
                     ttSecond.Content = "پاسخ داده شد";
                     elpStep4.Opacity = 1;
                     elpStep4.Fill = Brushes.DarkOrange;
-                    ttForth.Content = "در انتظار تایید";
+                    ttFourth.Content = "در انتظار تایید";
                     tbPrice.Text = request.price.ToString("N0");
                     SpPrice.Visibility = Visibility.Visible;
                     tbStatus.Text = "منتظر تایید نهایی بمانید";
                 }
                 else
                 {
-                    TempUI.Error temp = new TempUI.Error();
-                    temp.tblMessage.Text = "خطا! لطفا با پشتیبانی تماس بگیرید";
-                    temp.ShowDialog();
+                    TempUI.Error err = new TempUI.Error();
+                    err.tblMessage.Text = "خطا! لطفا با پشتیبانی تماس بگیرید";
+                    err.ShowDialog();
                     btnUpdate.Visibility = Visibility.Visible;
                     btnCancel.Visibility = Visibility.Visible;
                 }
             }
             catch (Exception)
             {
-                TempUI.Error temp = new TempUI.Error();
-                temp.tblMessage.Text = "خطا در برقراری ارتباط با سرور";
-                temp.ShowDialog();
+                TempUI.Error err = new TempUI.Error();
+                err.tblMessage.Text = "خطا در برقراری ارتباط با سرور";
+                err.ShowDialog();
                 // Restored so the customer can retry the confirm.
                 btnUpdate.Visibility = Visibility.Visible;
                 btnCancel.Visibility = Visibility.Visible;

@@ -19,7 +19,7 @@ namespace pellevel
         /// Raw response body of the latest upload, update or delete request. Each click handler
         /// reads it straight after its own await.
         /// </summary>
-        string detail;
+        string reply;
         /// <summary>
         /// The listing this row stands for. Accept fills it before sending. Update copies the form
         /// into it only after the send returns. Cancel and SetST read it back into the controls.
@@ -160,18 +160,18 @@ namespace pellevel
 
             //ck for already stock
 
-            int cs = 0;
+            int duplicates = 0;
             // A listing counts as a duplicate when region, server and faction all match an
             // existing one. is_classic and gold are not compared.
             foreach (Stock item in Misc.stocks)
             {
                 if (item.region == stock.region && item.server == stock.server && item.faction == stock.faction)
                 {
-                    cs++;
+                    duplicates++;
                 }
             }
 
-            if (cs > 0)
+            if (duplicates > 0)
             {
                 new pellevel.TempUI.Error() { tblMessage = { Text = "شما در این ریلم استاک دارید!" } }.ShowDialog();
                 return;
@@ -184,7 +184,7 @@ namespace pellevel
                 // Convert.ToInt32 throw, which lands in the catch and leaves the buttons as they
                 // were.
                 await GetUpload(stock);
-                stock.id = Convert.ToInt32(detail);
+                stock.id = Convert.ToInt32(reply);
                 id.Text = Convert.ToString(stock.id);
 
                 tbStatus.Text = "فعال";
@@ -207,7 +207,7 @@ namespace pellevel
            
             if (tbGold != null || tbGold.Text == "مقدار گلد")
             {
-                tbGold.Text = Regex.Replace(tbGold.Text.ToString(), "[^.0-9]", "");
+                tbGold.Text = Regex.Replace(tbGold.Text, "[^.0-9]", "");
             }
         }
         #region Upload
@@ -219,7 +219,7 @@ namespace pellevel
             {
                 client.QueryString.Add("token", Credentials._token);
                 client.QueryString.Add("region", s.region);
-                client.QueryString.Add("classic", s.is_classic.ToString());
+                client.QueryString.Add("classic", s.is_classic);
                 client.QueryString.Add("server", s.server);
                 client.QueryString.Add("faction", s.faction);
                 client.QueryString.Add("gold", s.gold.ToString());
@@ -229,14 +229,14 @@ namespace pellevel
                 // WebException, which the calling click handler catches.
                 Byte[] response = client.UploadValues(url, "POST", client.QueryString);
 
-                return Encoding.UTF8.GetString(response).ToString();
+                return Encoding.UTF8.GetString(response);
             }
         }
         private async Task GetUpload(Stock s)
         {
             // The request runs on the thread pool, so the window stays responsive while it waits.
             // The same holds for GetUploadU and DeleteStock.
-            detail = await Task.Run(() => UploadStock(s));
+            reply = await Task.Run(() => UploadStock(s));
         }
         #endregion
 
@@ -252,7 +252,7 @@ namespace pellevel
             else
             {
                 tbGold.Text = Convert.ToString(stock.gold);
-                checkBox_IsClassic.IsChecked = (stock.is_classic == "1") ? true : false;
+                checkBox_IsClassic.IsChecked = stock.is_classic == "1";
                 comboBox_Region.Text = (stock.region == "EU") ? "اروپا" : "امریکا";
                 if (checkBox_IsClassic.IsChecked == true && stock.region == "EU")
                 {
@@ -317,7 +317,6 @@ namespace pellevel
 
 
             Stock s = new Stock();
-            s.id = stock.id;
             // The id is read from the hidden id TextBlock, which SetST fills from the loaded
             // listing and btnAccept_Click from the new one.
             s.id = Convert.ToInt32(id.Text);
@@ -377,7 +376,7 @@ namespace pellevel
                 client.QueryString.Add("token", Credentials._token);
                 client.QueryString.Add("id", s.id.ToString());
                 client.QueryString.Add("region", s.region);
-                client.QueryString.Add("classic", s.is_classic.ToString());
+                client.QueryString.Add("classic", s.is_classic);
                 client.QueryString.Add("server", s.server);
                 client.QueryString.Add("faction", s.faction);
                 client.QueryString.Add("gold", s.gold.ToString());
@@ -385,12 +384,12 @@ namespace pellevel
 
                 Byte[] response = client.UploadValues(url, "POST", client.QueryString);
 
-                return Encoding.UTF8.GetString(response).ToString();
+                return Encoding.UTF8.GetString(response);
             }
         }
         private async Task GetUploadU(Stock s)
         {
-            detail = await Task.Run(() => UploadStockU(s));
+            reply = await Task.Run(() => UploadStockU(s));
         }
         #endregion
 
@@ -414,18 +413,18 @@ namespace pellevel
 
                 // The new region comes from the added item. The items are the ComboBoxItems
                 // declared in the XAML, so the cast holds.
-                string rgss = ((ComboBoxItem)e.AddedItems[0]).Content.ToString();
+                string region = ((ComboBoxItem)e.AddedItems[0]).Content.ToString();
                 if (checkBox_IsClassic.IsChecked == true)
                 {
 
-                    if (rgss == "امریکا")
+                    if (region == "امریکا")
                     {
                         comboBox_ClassicUS.Visibility = Visibility.Visible;
                         comboBox_ClassicEU.Visibility = Visibility.Hidden;
                         comboBox_RetailEU.Visibility = Visibility.Hidden;
                         comboBox_RetailUS.Visibility = Visibility.Hidden;
                     }
-                    else if (rgss == "اروپا")
+                    else if (region == "اروپا")
                     {
                         comboBox_ClassicUS.Visibility = Visibility.Hidden;
                         comboBox_ClassicEU.Visibility = Visibility.Visible;
@@ -436,14 +435,14 @@ namespace pellevel
                 }
                 else
                 {
-                    if (rgss == "امریکا")
+                    if (region == "امریکا")
                     {
                         comboBox_ClassicUS.Visibility = Visibility.Hidden;
                         comboBox_ClassicEU.Visibility = Visibility.Hidden;
                         comboBox_RetailEU.Visibility = Visibility.Hidden;
                         comboBox_RetailUS.Visibility = Visibility.Visible;
                     }
-                    else if (rgss == "اروپا")
+                    else if (region == "اروپا")
                     {
                         comboBox_ClassicUS.Visibility = Visibility.Hidden;
                         comboBox_ClassicEU.Visibility = Visibility.Hidden;
@@ -463,7 +462,7 @@ namespace pellevel
             try
             {
                 await DeleteStock(stock);
-                if (detail == "1")
+                if (reply == "1")
                 {
                     (Parent as StackPanel).Children.Remove(this);
                 }
@@ -488,12 +487,12 @@ namespace pellevel
 
                 Byte[] response = client.UploadValues(url, "POST", client.QueryString);
 
-                return Encoding.UTF8.GetString(response).ToString();
+                return Encoding.UTF8.GetString(response);
             }
         }
         private async Task DeleteStock(Stock s)
         {
-            detail = await Task.Run(() => DeleteReq(s));
+            reply = await Task.Run(() => DeleteReq(s));
         }
         #endregion
 
@@ -505,7 +504,7 @@ namespace pellevel
         {
             id.Text = Convert.ToString(stock.id);
             tbGold.Text = Convert.ToString(stock.gold);
-            checkBox_IsClassic.IsChecked = (stock.is_classic == "1") ? true : false;
+            checkBox_IsClassic.IsChecked = stock.is_classic == "1";
             // Assigning Text selects the item with matching content, which raises the region
             // SelectionChanged handler.
             comboBox_Region.Text = (stock.region == "EU") ? "اروپا" : "امریکا";
@@ -597,20 +596,20 @@ namespace pellevel
         /// </summary>
         private string SelectedRealm() 
         {
-            string vr;
+            string realm;
             if (comboBox_Region.Text=="اروپا")
             {
-                vr =(checkBox_IsClassic.IsChecked == true) ? comboBox_ClassicEU.Text : comboBox_RetailEU.Text;
+                realm =(checkBox_IsClassic.IsChecked == true) ? comboBox_ClassicEU.Text : comboBox_RetailEU.Text;
             }
             else if (comboBox_Region.Text == "امریکا")
             {
-                vr = (checkBox_IsClassic.IsChecked == true) ? comboBox_ClassicUS.Text : comboBox_RetailUS.Text;
+                realm = (checkBox_IsClassic.IsChecked == true) ? comboBox_ClassicUS.Text : comboBox_RetailUS.Text;
             }
             else
             {
-                vr = "";
+                realm = "";
             }
-            return vr;
+            return realm;
         }
 
         /// <summary>
@@ -689,7 +688,7 @@ namespace pellevel
         {
             if (tbGold != null && tbGold.Text != "مقدار گلد")
             {
-                tbGold.Text = Regex.Replace(tbGold.Text.ToString(), "[^0-9]", "");
+                tbGold.Text = Regex.Replace(tbGold.Text, "[^0-9]", "");
                 tbGold.Foreground = Brushes.White;
                 if (tbStatus.Text != "در حال ایجاد" && tbStatus.Text != "غیر فعال")
                 {

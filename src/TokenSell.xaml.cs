@@ -32,7 +32,7 @@ namespace pellevel
         /// This is read once, when the window is built. The cast truncates toward zero, so a
         /// difference of 2500 gives rank 3, and any difference from -999 to 999 gives rank 1.
         /// </summary>
-        private int rank = (int)((Misc.user.t_done - Misc.user.t_failed) / 1000) + 1;
+        private int rank = (Misc.user.t_done - Misc.user.t_failed) / 1000 + 1;
         int allowed = 1;
 
         public int eu_basic_price = 100000;
@@ -238,7 +238,7 @@ namespace pellevel
 
                        //the response
                        var CreateTokenSell_responseString = Encoding.UTF8.GetString(CreateTokenSell_response);
-                       response = CreateTokenSell_responseString.ToString();
+                       response = CreateTokenSell_responseString;
                    });
 
 
@@ -263,7 +263,7 @@ namespace pellevel
                     success.ShowDialog();
                     Close();
                 }
-                catch (Exception ex)
+                catch (Exception)
                 {
                     // Network and HTTP errors land here. The form stays filled so the user can
                     // send again.
@@ -311,17 +311,17 @@ namespace pellevel
 
                         for (int i = 0; i < _numValue; i++)
                         {
-                            var allCodes = string.Format("codes[{0}]", i);
+                            var field = string.Format("codes[{0}]", i);
                             // The fields are named codes[0], codes[1] and so on, in box order,
                             // which a PHP endpoint reads as one array.
-                            CreateTokenSell_client.QueryString.Add(allCodes, codes[i]);
+                            CreateTokenSell_client.QueryString.Add(field, codes[i]);
                         }
 
                         var CreateTokenSell_response = CreateTokenSell_client.UploadValues(api_url, "POST", CreateTokenSell_client.QueryString);
 
                         //the response
                         var CreateTokenSell_responseString = Encoding.UTF8.GetString(CreateTokenSell_response);
-                        response = CreateTokenSell_responseString.ToString();
+                        response = CreateTokenSell_responseString;
                     });
 
                     if (response == "" || response == "0")
@@ -341,7 +341,7 @@ namespace pellevel
                     success.ShowDialog();
                     Close();
                 }
-                catch (Exception ex)
+                catch (Exception)
                 {
                     new TempUI.Error() { tblMessage = { Text = "خطا در برقراری ارتباط با سرور" } }.ShowDialog();
                     btnAccept.Visibility = Visibility.Visible;
@@ -458,7 +458,7 @@ namespace pellevel
             {
                 if (rBox_EU.IsChecked == true)
                 {
-                    price = Misc._prices.eu_time * (int)_numValue;
+                    price = Misc._prices.eu_time * _numValue;
                     tblPrice.Text = price.ToString("N0");
                     // type is the product code sent to the server with the sale.
                     type = "eu_gtime";
@@ -466,7 +466,7 @@ namespace pellevel
                 }
                 else if (rBox_US.IsChecked == true)
                 {
-                    price = Misc._prices.us_time * (int)_numValue;
+                    price = Misc._prices.us_time * _numValue;
                     tblPrice.Text = price.ToString("N0");
                     type = "us_gtime";
                     return;
@@ -476,14 +476,14 @@ namespace pellevel
             {
                 if (rBox_EU.IsChecked == true)
                 {
-                    price = Misc._prices.eu_basic * (int)_numValue;
+                    price = Misc._prices.eu_basic * _numValue;
                     tblPrice.Text = price.ToString("N0");
                     type = "eu_basic";
                     return;
                 }
                 else if (rBox_US.IsChecked == true)
                 {
-                    price = Misc._prices.us_basic * (int)_numValue;
+                    price = Misc._prices.us_basic * _numValue;
                     tblPrice.Text = price.ToString("N0");
                     type = "us_basic";
                     return;
@@ -493,14 +493,14 @@ namespace pellevel
             {
                 if (rBox_EU.IsChecked == true)
                 {
-                    price = Misc._prices.eu_heroic * (int)_numValue;
+                    price = Misc._prices.eu_heroic * _numValue;
                     tblPrice.Text = price.ToString("N0");
                     type = "eu_heroic";
                     return;
                 }
                 else if (rBox_US.IsChecked == true)
                 {
-                    price = Misc._prices.us_heroic * (int)_numValue;
+                    price = Misc._prices.us_heroic * _numValue;
                     tblPrice.Text = price.ToString("N0");
                     type = "us_heroic";
                     return;
@@ -510,14 +510,14 @@ namespace pellevel
             {
                 if (rBox_EU.IsChecked == true)
                 {
-                    price = Misc._prices.eu_epic * (int)_numValue;
+                    price = Misc._prices.eu_epic * _numValue;
                     tblPrice.Text = price.ToString("N0");
                     type = "eu_epic";
                     return;
                 }
                 else if (rBox_US.IsChecked == true)
                 {
-                    price = Misc._prices.us_epic * (int)_numValue;
+                    price = Misc._prices.us_epic * _numValue;
                     tblPrice.Text = price.ToString("N0");
                     type = "us_epic";
                     return;

@@ -27,7 +27,7 @@ namespace pellevel
         {
             tblID.Text = token.id.ToString();
             tblPrice.Text = token.price.ToString("N0");
-            tblQuantitiy.Text = token.quantity.ToString();
+            tblQuantity.Text = token.quantity.ToString();
             if (token.type == "eu_gtime")
             {
                 tblType.Text = "Game Time - EU";
@@ -90,8 +90,8 @@ namespace pellevel
             // rather than local time.
             DateTime dateTime = new DateTime(1970, 1, 1, 0, 0, 0, 0, System.DateTimeKind.Utc);
             dateTime = dateTime.AddSeconds(unixTimeStamp);
-            TimeZoneInfo TimeZone = TimeZoneInfo.FindSystemTimeZoneById("Iran Standard Time");
-            DateTime persianDate = TimeZoneInfo.ConvertTime(dateTime, TimeZone);
+            TimeZoneInfo iran = TimeZoneInfo.FindSystemTimeZoneById("Iran Standard Time");
+            DateTime persianDate = TimeZoneInfo.ConvertTime(dateTime, iran);
             PersianCalendar pc = new PersianCalendar();
             return string.Format("{0}/{1}/{2} {3}:{4}"
             , pc.GetYear(persianDate), pc.GetMonth(persianDate), pc.GetDayOfMonth(persianDate)

@@ -41,14 +41,11 @@ namespace pellevel
             if (withdraw.status == "OnHold")
             {
                 // Relative URI; the file must be present under Assets, or no image appears.
-                BitmapImage img = new BitmapImage(new Uri("Assets/OrangeArrow.png", UriKind.Relative));
-
-                this.img.Source = img;
+                this.img.Source = new BitmapImage(new Uri("Assets/OrangeArrow.png", UriKind.Relative));
                 tblStatus.Text = "در حال بررسی";
             }else if (withdraw.status == "Paid")
             {
-                BitmapImage img = new BitmapImage(new Uri("Assets/GreenArrow.png", UriKind.Relative));
-                this.img.Source = img;
+                this.img.Source = new BitmapImage(new Uri("Assets/GreenArrow.png", UriKind.Relative));
                 tblStatus.Text = "پردخت شده";
                 tblStatus.Foreground = Brushes.Green;
                 tblToolTip.Text = "واریز انجام شده. ";

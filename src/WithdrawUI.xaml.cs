@@ -44,7 +44,7 @@ namespace pellevel
                     client.QueryString.Add("token", Credentials._token);
                     client.QueryString.Add("amount", amount.ToString());
                     byte[] result = client.UploadValues(url, "POST", client.QueryString);
-                    response = Encoding.UTF8.GetString(result).ToString();
+                    response = Encoding.UTF8.GetString(result);
                 });
                 if (response != "1")
                 {

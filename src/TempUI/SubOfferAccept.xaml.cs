@@ -16,7 +16,7 @@ namespace pellevel.TempUI
         /// </summary>
         public int amount;
         public Order order = new Order();
-        private string detail;
+        private string reply;
         public SubOfferAccept()
         {
             InitializeComponent();
@@ -53,7 +53,7 @@ namespace pellevel.TempUI
                                         method = order.method
                                     },
                     amount = amount,
-                    subid = Convert.ToInt32(detail),
+                    subid = Convert.ToInt32(reply),
                 };
                 subOffer.SetSubOffer();
                 Misc.timer = false;
@@ -77,7 +77,7 @@ namespace pellevel.TempUI
 
         /// <summary>
         /// Posts the token, amount and order id as form fields and returns the reply body decoded
-        /// as UTF-8. It also keeps the reply in detail for the id parse in btnOk_Click.
+        /// as UTF-8. It also keeps it in reply for the id parse in btnOk_Click.
         /// </summary>
         private string CreateSubOffer()
         {
@@ -87,8 +87,8 @@ namespace pellevel.TempUI
             createSubOfferclient.QueryString.Add("amount", amount.ToString());
             createSubOfferclient.QueryString.Add("order_id", order.id.ToString());
             var createSubOffer = createSubOfferclient.UploadValues(pellevelCreateSubOfferUrl, "POST", createSubOfferclient.QueryString);
-            var result = Encoding.UTF8.GetString(createSubOffer).ToString();
-            this.detail = result;
+            var result = Encoding.UTF8.GetString(createSubOffer);
+            this.reply = result;
             return result;
         }
     }
